@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SetupCompanion.Core.Extensions
+{
+    public static class HttpExtensions
+    {
+        public static Dictionary<string, string> ParseQueryString(this Uri uri)
+        {
+            var queryString = uri.Query.Substring(uri.Query.IndexOf('?') + 1);
+            var parts = queryString.Split('&').Select(o => o.Split('=')).Where(items => items.Count() == 2);
+
+            var keys = parts.Select(pair => Uri.UnescapeDataString(pair[0]));
+            var values = parts.Select(pair => Uri.UnescapeDataString(pair[1]));
+
+            return keys.Zip(values, (key, value) => new {key, value}).ToDictionary(item => item.key, item => item.value);
+        }
+
+        public static Dictionary<string, string> ParseQueryString(this string uriString)
+        {
+            var uri = new Uri(uriString);
+
+            var queryString = uri.Query.Substring(uri.Query.IndexOf('?') + 1);
+            var parts = queryString.Split('&').Select(o => o.Split('=')).Where(items => items.Count() == 2);
+
+            var keys = parts.Select(pair => Uri.UnescapeDataString(pair[0]));
+            var values = parts.Select(pair => Uri.UnescapeDataString(pair[1]));
+
+            return keys.Zip(values, (key, value) => new {key, value}).ToDictionary(item => item.key, item => item.value);
+        }
+    }
+}

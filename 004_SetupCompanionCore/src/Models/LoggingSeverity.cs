@@ -1,0 +1,9 @@
+namespace SetupCompanion.Core.Models
+{
+    public enum LoggingSeverity
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

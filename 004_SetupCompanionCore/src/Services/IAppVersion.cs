@@ -1,0 +1,7 @@
+namespace SetupCompanion.Core.Services
+{
+    public interface IAppVersion
+    {
+        string AppVersion { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace SetupCompanion.Core.Services
+{
+    public delegate void LoggingMessageReceivedEventHandler(object sender, LoggingMessageReceivedEventArgs args);
+}

@@ -1,0 +1,8 @@
+using MvvmCross.Core.ViewModels;
+
+namespace SetupCompanion.Core.ViewModels
+{
+  public class MenuViewModel : MvxViewModel
+  {
+  }
+}
