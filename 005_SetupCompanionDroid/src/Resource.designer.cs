@@ -10,6 +10,56 @@ namespace SetupCompanion.Droid {
 	/// </summary>
 	public partial class Resource {
 		
+		public partial class Color {
+			
+			public const int default_Text = 2131427328;
+			
+			public const int holo_blue_light = 2131427329;
+			
+			public const int holo_green_light = 2131427330;
+			
+			public const int violet = 2131427331;
+			
+			static Color() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color() {
+			}
+		}
+		
+		public partial class Drawable {
+			
+			public const int ic_notifications_active_white_24dp = 2130837504;
+			
+			public const int ic_notifications_off_white_24dp = 2130837505;
+			
+			public const int ic_play_circle_outline_white_24dp = 2130837506;
+			
+			public const int ic_refresh = 2130837507;
+			
+			public const int ic_signal_cellular_1_bar_black_48dp = 2130837508;
+			
+			public const int ic_signal_cellular_2_bar_black_48dp = 2130837509;
+			
+			public const int ic_signal_cellular_3_bar_black_48dp = 2130837510;
+			
+			public const int ic_signal_cellular_4_bar_black_48dp = 2130837511;
+			
+			public const int ic_signal_cellular_null_black_48dp = 2130837512;
+			
+			public const int info = 2130837513;
+			
+			public const int picker = 2130837514;
+			
+			static Drawable() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
 		public partial class Id {
 			
 			public const int MvvmCrossTagId = 2131361803;
@@ -710,6 +760,130 @@ namespace SetupCompanion.Droid {
 			
 			public const int zxing = 2131362010;
 			
+			public const int action_button = 2131362304;
+			
+			public const int action_download = 2131362305;
+			
+			public const int action_ignore_validations = 2131362306;
+			
+			public const int action_open_app = 2131362307;
+			
+			public const int action_run_script = 2131362308;
+			
+			public const int action_unignore_validations = 2131362309;
+			
+			public const int appbarImage = 2131362310;
+			
+			public const int appinfo_about = 2131362311;
+			
+			public const int appinfo_content = 2131362312;
+			
+			public const int appinfo_legal = 2131362313;
+			
+			public const int appinfo_privacy = 2131362314;
+			
+			public const int appStore = 2131362315;
+			
+			public const int close = 2131362316;
+			
+			public const int collapsingToolBar = 2131362317;
+			
+			public const int continueItem = 2131362318;
+			
+			public const int crosshairView = 2131362319;
+			
+			public const int descriptionCard = 2131362320;
+			
+			public const int descriptionEditButton = 2131362321;
+			
+			public const int descriptionEditText = 2131362322;
+			
+			public const int descriptionText = 2131362323;
+			
+			public const int detail_actions = 2131362324;
+			
+			public const int detail_description = 2131362325;
+			
+			public const int detail_image = 2131362326;
+			
+			public const int detail_subtitle = 2131362327;
+			
+			public const int detail_title = 2131362328;
+			
+			public const int developer_current = 2131362329;
+			
+			public const int developer_list = 2131362330;
+			
+			public const int discardButton = 2131362331;
+			
+			public const int gpsButton = 2131362332;
+			
+			public const int homeItemConnected = 2131362333;
+			
+			public const int latitudeTextView = 2131362334;
+			
+			public const int legal_cheese = 2131362335;
+			
+			public const int legal_httpclient = 2131362336;
+			
+			public const int legal_json = 2131362337;
+			
+			public const int legal_mvx = 2131362338;
+			
+			public const int legal_polly = 2131362339;
+			
+			public const int legal_refit = 2131362340;
+			
+			public const int legal_zxing = 2131362341;
+			
+			public const int locationCard = 2131362342;
+			
+			public const int locationEditButton = 2131362343;
+			
+			public const int logList = 2131362344;
+			
+			public const int longitudeTextView = 2131362345;
+			
+			public const int menu_settings = 2131362346;
+			
+			public const int other_name = 2131362347;
+			
+			public const int other_serial = 2131362348;
+			
+			public const int other_type = 2131362349;
+			
+			public const int picture = 2131362350;
+			
+			public const int power_button_switch = 2131362351;
+			
+			public const int refresh = 2131362352;
+			
+			public const int saveButton = 2131362353;
+			
+			public const int scan_fragment_container = 2131362354;
+			
+			public const int scanner_rectile_green = 2131362355;
+			
+			public const int scanner_rectile_white = 2131362356;
+			
+			public const int send_log_button = 2131362357;
+			
+			public const int serialEditText = 2131362358;
+			
+			public const int swipe_refresh_layout = 2131362359;
+			
+			public const int textview = 2131362360;
+			
+			public const int value_bindingend = 2131362361;
+			
+			public const int value_bindingstart = 2131362362;
+			
+			public const int vertical = 2131362363;
+			
+			public const int vmt = 2131362364;
+			
+			public const int vw_privacy_link = 2131362365;
+			
 			static Id() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -980,6 +1154,36 @@ namespace SetupCompanion.Droid {
 			
 			public const int zxingscannerfragmentlayout = 2130903156;
 			
+			public const int appinfoview = 2130903296;
+			
+			public const int developerview = 2130903297;
+			
+			public const int dialog_description = 2130903298;
+			
+			public const int dialog_gpsposition = 2130903299;
+			
+			public const int fragment_about = 2130903300;
+			
+			public const int fragment_legal = 2130903301;
+			
+			public const int FragmentPrivacy = 2130903302;
+			
+			public const int homeView = 2130903303;
+			
+			public const int logView = 2130903304;
+			
+			public const int scanner_overlay = 2130903305;
+			
+			public const int ScanView = 2130903306;
+			
+			public const int validation_action_item = 2130903307;
+			
+			public const int ValidationDetailView = 2130903308;
+			
+			public const int validationview = 2130903309;
+			
+			public const int welcome = 2130903310;
+			
 			static Layout() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -1001,6 +1205,16 @@ namespace SetupCompanion.Droid {
 			public const int validate_detail = 2131558404;
 			
 			public const int vmt = 2131558405;
+			
+			public const int homeView = 2131558656;
+			
+			public const int ScanMenu = 2131558657;
+			
+			public const int ValidationDetailMenu = 2131558658;
+			
+			public const int validationview = 2131558659;
+			
+			public const int vmtcontrol = 2131558660;
 			
 			static Menu() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1362,6 +1576,24 @@ namespace SetupCompanion.Droid {
 			
 			static String() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+		}
+		
+		public partial class Style {
+			
+			public const int expandedappbar = 2131492864;
+			
+			public const int GPSTheme = 2131492865;
+			
+			public const int Theme_Oblavel = 2131492866;
+			
+			public const int Theme_Oblavel_NoTitle = 2131492867;
+			
+			static Style() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
 			}
 		}
 	}

@@ -147,7 +147,7 @@ namespace SetupCompanion.Core.ViewModels
 
     public MapType MapType
     {
-      get => (MapType)Settings.GetValue("MapType", (int)MapType.Street);
+      get => (MapType)Settings.GetValue("MapType", (int)MapType.Normal);
       set
       {
         Settings.AddOrUpdateValue("MapType", (int)value);

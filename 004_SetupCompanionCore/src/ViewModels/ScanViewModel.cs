@@ -205,7 +205,7 @@ namespace SetupCompanion.Core.ViewModels
             }
         }
 
-        public ICommand GoToMainCommand => _goToMainCommand = _goToMainCommand ?? new MvxCommand(() => ClearStackAndShowViewModel<ValidationResultCollectionViewModel>(clearStack: true));
+        public ICommand GoToMainCommand => _goToMainCommand = _goToMainCommand ?? new MvxCommand(() => ClearStackAndShowViewModel<ValidationResultCollectionViewModel>(androidOnly: true));
 
         public ICommand GoToLogCommand => _goToLogCommand = _goToLogCommand ?? new MvxCommand(() => ShowViewModel<LogViewModel>());
 

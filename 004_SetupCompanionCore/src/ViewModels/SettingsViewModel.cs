@@ -84,7 +84,7 @@ namespace SetupCompanion.Core.ViewModels
 
         private void DoLogoutCommand()
         {
-            ReturnToWelcome(Settings);
+            ReturnToWelcome(Settings, null);
         }
 
         private MvxCommand _showPrivacyCommand;
