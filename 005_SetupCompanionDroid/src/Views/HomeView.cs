@@ -30,6 +30,7 @@ using Plugin.Permissions.Abstractions;
 using SetupCompanion.Core.Models;
 using SetupCompanion.Core.ViewModels;
 using SetupCompanion.Droid.Controls;
+using SetupCompanion.Droid.Extensions;
 using SetupCompanion.Droid.Views.Fragments;
 using Exception = System.Exception;
 using INotifyPropertyChanged = System.ComponentModel.INotifyPropertyChanged;

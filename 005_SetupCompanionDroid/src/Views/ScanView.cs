@@ -29,7 +29,6 @@ using MvvmCross.Platform.WeakSubscription;
 using SetupCompanion.Core;
 using SetupCompanion.Core.Resources;
 using SetupCompanion.Core.ViewModels;
-using SetupCompanion.Droid.Renderers;
 using SetupCompanion.Droid.Views.Fragments;
 using Tracking = HockeyApp.Android.Tracking;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
@@ -37,6 +36,7 @@ using ZXing;
 using ZXing.Mobile;
 using Environment = Android.OS.Environment;
 using File = Java.IO.File;
+using FormatException = System.FormatException;
 
 namespace SetupCompanion.Droid.Views
 {

@@ -160,15 +160,21 @@ namespace MvvmCross.Core.ViewModels
         protected override Task ExecuteImpl(object parameter) => _execute(parameter is T value ? value : default(T));
     }
 
-    public static class MvxCommandExtensions
-    {
-        public static void Execute(this ICommand command) => command.Execute(null);
-    }
-
     public class MvxObservableCollection<T> : ObservableCollection<T>
     {
         public MvxObservableCollection() { }
 
         public MvxObservableCollection(IEnumerable<T> items) : base(items) { }
+    }
+}
+
+namespace System
+{
+    using System.Windows.Input;
+
+    /// <summary>Runs a command without a parameter; reachable wherever System is imported, as the app's views call it.</summary>
+    public static class MvxCommandExtensions
+    {
+        public static void Execute(this ICommand command) => command.Execute(null);
     }
 }

@@ -82,7 +82,7 @@ namespace SetupCompanion.Droid.Views.Fragments
             base.OnCreateView(inflater, container, savedInstanceState);
             View view = this.BindingInflate(Resource.Layout.dialog_gpsposition, null);
             _crosshairView = view.FindViewById(Resource.Id.crosshairView);
-            CrosshairDrawable drawable = new CrosshairDrawable(null, null, crosshair: true, innerRadius: 200, strokeLineWidth: 3, tickLineWidth: 5);
+            CrosshairDrawable drawable = new CrosshairDrawable(null, null, drawBackgroundStroke: true, strokeWidth: 3, backgroundStrokeWidth: 5);
             _crosshairView.Background = drawable;
 
             _latTextView = view.FindViewById<TextView>(Resource.Id.latitudeTextView);
