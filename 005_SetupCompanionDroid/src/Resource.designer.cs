@@ -1176,6 +1176,8 @@ namespace SetupCompanion.Droid {
 			
 			public const int ScanView = 2130903306;
 			
+			public const int SplashScreen = 2130903311;
+			
 			public const int validation_action_item = 2130903307;
 			
 			public const int ValidationDetailView = 2130903308;
