@@ -156,6 +156,8 @@ namespace MvvmCross.Droid.Platform
             }
             FillValueConverters(converters);
             Mvx.RegisterSingleton<IDictionary<string, IMvxValueConverter>>(converters);
+            MvxLayoutInflater.Install(ExecutableAssembly.GetType(GetType().Namespace + ".Resource"),
+                System.IO.Path.Combine(AppContext.BaseDirectory, "Resources"));
         }
 
         private static string ConverterName(string typeName)

@@ -192,8 +192,8 @@ namespace MvvmCross.Droid.Views
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            SetContentView(_resourceId);
             MvvmCross.Droid.Platform.MvxAndroidSetupSingleton.EnsureSingletonAvailable(ApplicationContext).EnsureInitialized();
+            SetContentView(_resourceId);
             Mvx.Resolve<IMvxAppStart>().Start();
             Finish();
         }
