@@ -119,13 +119,11 @@ namespace MvvmCross.Droid.Platform
         protected virtual IMvxViewPresenter CreateViewPresenter() => new MvxAndroidViewPresenter(ExecutableAssembly);
 
         /// <summary>The assemblies whose value converters are registered; the app's and Core's by default.</summary>
-        protected virtual IEnumerable<Assembly> ValueConverterAssemblies => new[] { ExecutableAssembly, CreateAppType().Assembly };
+        protected virtual IEnumerable<Assembly> ValueConverterAssemblies => new[] { ExecutableAssembly, _app.GetType().Assembly };
 
         protected virtual void FillValueConverters(IDictionary<string, IMvxValueConverter> registry)
         {
         }
-
-        private Type CreateAppType() => _app.GetType();
 
         private IMvxApplication _app;
 

@@ -396,19 +396,13 @@ namespace MvvmCross.Binding.Droid.Views
     /// <summary>An image view that shows the picture at ImageUrl; the host's image step loads it.</summary>
     public class MvxImageView : ImageView
     {
-        private string _imageUrl;
-
         public MvxImageView(Context context) : base(context) { }
 
         public MvxImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         protected MvxImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public string ImageUrl
-        {
-            get => _imageUrl;
-            set => _imageUrl = value;
-        }
+        public string ImageUrl { get; set; }
     }
 
     /// <summary>A list whose rows are its ItemsSource, each inflated from ItemTemplateId and bound to its item.</summary>
