@@ -38,7 +38,7 @@ namespace MvvmCross.Droid.Views
         private static Dictionary<string, string> _strings;
         private static Dictionary<string, string> _colors;
 
-        /// <summary>Sets the host's layout, menu, layout-name, string and colour hooks and MvxBindingInflater.Inflate.</summary>
+        /// <summary>Sets the host's layout, menu, layout-name, string, text and colour hooks and MvxBindingInflater.Inflate.</summary>
         public static void Install(Type resourceClass, string resourcesFolder)
         {
             _r = resourceClass ?? throw new ArgumentNullException(nameof(resourceClass));
@@ -49,6 +49,10 @@ namespace MvvmCross.Droid.Views
             AndroidHost.MenuInflater = InflateMenu;
             AndroidHost.LayoutIdByName = name => Value("Layout", name) ?? throw new FileNotFoundException("No layout named " + name, name);
             AndroidHost.StringResource = id => NameOf("String", id) is string n && _strings.TryGetValue(n, out var s) ? s : null;
+            AndroidHost.ResourceText = ResolveString;
+            CrossUI.Droid.DroidResources.CaptionViewId = Value("Id", "dialog_LabelField") ?? 0;
+            CrossUI.Droid.DroidResources.SubCaptionViewId = Value("Id", "dialog_LabelSubtextField") ?? 0;
+            CrossUI.Droid.DroidResources.ValueViewId = Value("Id", "dialog_ValueField") ?? 0;
             AndroidHost.ColorResource = id => NameOf("Color", id) is string n && _colors.TryGetValue(n, out var c) ? ParseColor(c) : (int?)null;
             MvxBindingInflater.Inflate = Inflate;
         }

@@ -114,10 +114,11 @@ namespace Android.App
         /// <summary>Stand-in only: the content root (the view given to or inflated by SetContentView).</summary>
         public View ContentView => _contentParent != null && _contentParent.ChildCount > 0 ? _contentParent.GetChildAt(0) : null;
 
-        /// <summary>Before a title is set, the activity's ActivityAttribute.Label (as written, e.g. "@string/x").</summary>
+        /// <summary>Before a title is set, the activity's ActivityAttribute.Label, a "@string/x" resolved by AndroidHost.ResourceText.</summary>
         public string Title
         {
-            get => _title ?? System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(GetType(), false)?.Label;
+            get => _title ?? (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(GetType(), false)?.Label is string label
+                && AndroidHost.ResourceText != null ? AndroidHost.ResourceText(label) : null);
             set
             {
                 _title = value;

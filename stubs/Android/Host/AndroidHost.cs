@@ -52,6 +52,9 @@ namespace Android.Host
         /// <summary>String resources by id (Context.GetString, Resources.GetString).</summary>
         public static Func<int, string> StringResource { get; set; }
 
+        /// <summary>Resolves a text as written in the manifest (e.g. "@string/x") to what it shows.</summary>
+        public static Func<string, string> ResourceText { get; set; }
+
         /// <summary>Colour resources by id, as ARGB ints (Resources.GetColor, ContextCompat.GetColor).</summary>
         public static Func<int, int?> ColorResource { get; set; }
 
