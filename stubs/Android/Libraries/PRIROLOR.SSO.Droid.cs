@@ -1,8 +1,13 @@
 /* Stand-in for the maker's SSO library, Android part (PRIROLOR.SSO.Droid, not in this repository):
- * LogonActivity, the sign-in screen, reads the options the login task puts in its intent and ends
- * with the result the login task reads back; CircularProgressDrawable, a spinning arc in one
- * colour and stroke width, started and stopped. Loading the sign-in page is a later step. */
+ * LogonActivity, the sign-in screen, reads the options the login task puts in its intent, loads the
+ * login URL for the user SETUPCOMPANION_SSO_USER names (where the real page asks) and ends with the
+ * result the login task reads back: the callback URL the sign-in server redirects to, SslError on a
+ * TLS failure, LoginError on an HTTP error, UserCanceled on back; CircularProgressDrawable, a
+ * spinning arc in one colour and stroke width, started and stopped. */
 using System;
+using System.Net.Http;
+using System.Security.Authentication;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -22,6 +27,9 @@ namespace PRIROLOR.SSO.Droid
         public const string ExtraAuthResultUrl = "bk_auth_result_url";
         public const string ExtraCancelCode = "bk_logon_cancel_code";
         public const string ExtraCancelMessage = "bk_logon_cancel_message";
+
+        /// <summary>Stand-in only: who signs in when SETUPCOMPANION_SSO_USER is not set (a user of the server stand-in's data).</summary>
+        public const string DefaultUser = "technician";
 
         public string LogonUrl { get; private set; }
 
@@ -45,6 +53,39 @@ namespace PRIROLOR.SSO.Droid
             if (!string.IsNullOrEmpty(ScreenTitle))
             {
                 Title = ScreenTitle;
+            }
+
+            SignIn();
+        }
+
+        /// <summary>Loads the login URL without following redirects, on the thread pool, and waits.</summary>
+        private void SignIn()
+        {
+            try
+            {
+                var user = Environment.GetEnvironmentVariable("SETUPCOMPANION_SSO_USER") ?? DefaultUser;
+                var url = new Uri(LogonUrl + (LogonUrl.Contains('?') ? "&" : "?") + "user=" + Uri.EscapeDataString(user));
+                using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                using (var response = Task.Run(() => client.GetAsync(url)).GetAwaiter().GetResult())
+                {
+                    var location = response.Headers.Location == null ? null : new Uri(url, response.Headers.Location).AbsoluteUri;
+                    if ((int)response.StatusCode / 100 == 3 && location != null && location.StartsWith(CallbackUrl, StringComparison.OrdinalIgnoreCase))
+                    {
+                        CompleteWithCallback(location);
+                    }
+                    else
+                    {
+                        Cancel(CancelReason.LoginError, $"Sign-in failed: {(int)response.StatusCode} {response.ReasonPhrase}");
+                    }
+                }
+            }
+            catch (HttpRequestException e) when (e.InnerException is AuthenticationException)
+            {
+                Cancel(CancelReason.SslError, e.InnerException.Message);
+            }
+            catch (Exception e)
+            {
+                Cancel(CancelReason.LoginError, e.Message);
             }
         }
 
