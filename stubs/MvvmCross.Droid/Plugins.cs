@@ -174,12 +174,10 @@ namespace MvvmCross.Plugins.Visibility.Droid
 
 namespace MvvmCross.Plugins.BLE.Droid
 {
-    /// <summary>Plugin.BLE's Android loader. No Bluetooth adapter is registered yet: the simulated VMT device that
-    /// VMTService scans for is still to come, so the VMT control screen finds no adapter until then.</summary>
+    /// <summary>Plugin.BLE's Android loader: registers the simulated adapter, with its one simulated VMT box
+    /// (stubs/Plugins/BLE), as the IAdapter that VMTService is constructed with.</summary>
     public class Plugin : IMvxPlugin
     {
-        public void Load()
-        {
-        }
+        public void Load() => Mvx.LazyConstructAndRegisterSingleton<global::Plugin.BLE.Abstractions.Contracts.IAdapter, global::Plugin.BLE.Simulated.SimulatedAdapter>();
     }
 }

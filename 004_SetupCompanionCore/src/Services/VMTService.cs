@@ -666,7 +666,7 @@ namespace SetupCompanion.Core.Services
 
         public void SetWifiEnabled(bool enabled)
         {
-            EnqueueTask(ControlService, new Dictionary<Guid, bool>
+            EnqueueTask(WifiService, new Dictionary<Guid, bool>
             {
                 { WifiEnableCharacteristic, enabled},
                 { WifiReloadCharacteristic, true },
@@ -675,7 +675,7 @@ namespace SetupCompanion.Core.Services
 
         public void SetCellularEnabled(bool enabled)
         {
-            EnqueueTask(ControlService, new Dictionary<Guid, bool>
+            EnqueueTask(CellularService, new Dictionary<Guid, bool>
             {
                 { CellularEnableCharacteristic, enabled},
                 { CellularReloadCharacteristic, true }
