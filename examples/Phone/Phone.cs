@@ -5,11 +5,15 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using Android.App;
 using Android.Content;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
 using Android.Host;
 using Android.Support.V4.App;
 using Android.Views;
@@ -24,20 +28,38 @@ namespace SetupCompanion.Phone
 {
     public class Phone : IDisposable
     {
-        public const string Commands = "tap ID | type ID TEXT | menu ID | item LIST N | dialog BUTTON | back | nfc URI | scan TEXT | picture FILE | quit";
+        public const string Commands = "tap ID | type ID TEXT | menu ID | item LIST N | pull ID | dialog BUTTON | back | nfc URI | scan TEXT | picture FILE | gps LAT LON | pan LAT LON | wait SECONDS | quit";
 
-        /// <summary>The app's view ids by name, and Android's own (such as list and home) by their name in lower case.</summary>
+        /// <summary>The app's view ids by name, and Android's own as "android:" and their name in lower case (android:home, android:list).</summary>
         private static readonly Dictionary<string, int> Ids = typeof(Resource.Id).GetFields().Select(f => (f.Name, f))
-            .Concat(typeof(Android.Resource.Id).GetFields().Select(f => (f.Name.ToLowerInvariant(), f)))
+            .Concat(typeof(Android.Resource.Id).GetFields().Select(f => ("android:" + f.Name.ToLowerInvariant(), f)))
             .GroupBy(p => p.Item1).ToDictionary(g => g.Key, g => (int)g.First().Item2.GetRawConstantValue());
 
         private static readonly Dictionary<int, string> IdNames = Ids.GroupBy(p => p.Value).ToDictionary(g => g.Key, g => g.First().Key);
+
+        private static int _requestsInFlight;
 
         private readonly BlockingCollection<Action> _ui = new BlockingCollection<Action>();
         private readonly Thread _uiThread = Thread.CurrentThread;
         private readonly ActivityStack _stack;
         private int _intentsShown;
         private int _toastsShown;
+
+        /// <summary>Counts the app's HTTP requests in flight, so that the screen settles only when the network is quiet too.</summary>
+        static Phone()
+        {
+            DiagnosticListener.AllListeners.Subscribe(Observer.Create<DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(Observer.Create<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref _requestsInFlight);
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref _requestsInFlight);
+                    }));
+                }
+            }));
+        }
 
         /// <summary>A phone just switched on: no app state from an earlier run in this process.</summary>
         public Phone()
@@ -63,7 +85,7 @@ namespace SetupCompanion.Phone
         }
 
         /// <summary>How long the UI thread must stay idle before the screen counts as settled.</summary>
-        public static TimeSpan QuietTime { get; set; } = TimeSpan.FromMilliseconds(600);
+        public static TimeSpan QuietTime { get; set; } = TimeSpan.FromMilliseconds(300);
 
         public Activity Top => _stack.Top;
 
@@ -81,12 +103,16 @@ namespace SetupCompanion.Phone
             var rest = words.Length > 2 ? words[2] : null;
             switch (words.FirstOrDefault())
             {
-                case "tap": Run(() => Find<View>(arg).PerformClick()); break;
+                case "tap": Run(() => Views(Find<View>(arg)).Any(view => view.PerformClick())); break;
                 case "type": Run(() => Find<TextView>(arg).Text = rest ?? ""); break;
                 case "menu": Run(() => Top.PerformOptionsItemSelected(Id(arg))); break;
                 case "item": Run(() => Item(Find<View>(arg), int.Parse(rest))); break;
+                case "pull": Run(() => Find<Android.Support.V4.Widget.SwipeRefreshLayout>(arg).PerformRefresh()); break;
                 case "dialog": Run(() => Dialog(line.Trim().Substring(7))); break;
+                case "gps": Run(() => Maps().ForEach(map => map.SimulateMyLocation(Number(arg), Number(rest)))); break;
+                case "pan": Run(() => Maps().Last().SimulateUserCameraMove(new LatLng(Number(arg), Number(rest)))); break;
                 case "back": Run(() => _stack.Back()); break;
+                case "wait": Run(() => { }, TimeSpan.FromSeconds(Number(arg))); break;
                 case "nfc": Run(() => Nfc(arg)); break;
                 case "scan": Run(() => Scan(line.Trim().Substring(5))); break;
                 case "picture": Run(() => Picture(arg)); break;
@@ -136,14 +162,28 @@ namespace SetupCompanion.Phone
             AndroidHost.UiThread = null;
         }
 
-        /// <summary>Runs a command on the UI thread, then the UI work it causes until the screen settles.</summary>
-        private void Run(Action command)
+        /// <summary>Runs a command on the UI thread, then the UI work it causes until the screen settles: no UI work and
+        /// hardly any processor time for the quiet time, no request in flight and no progress shown (and for at least the wait).</summary>
+        private void Run(Action command, TimeSpan wait = default)
         {
             Safely(command);
+            var until = DateTime.UtcNow + wait;
             var deadline = DateTime.UtcNow.AddSeconds(60);
-            while (DateTime.UtcNow < deadline && _ui.TryTake(out var action, QuietTime))
+            var process = System.Diagnostics.Process.GetCurrentProcess();
+            var cpu = process.TotalProcessorTime;
+            bool Working()
             {
-                Safely(action);
+                process.Refresh();
+                var used = process.TotalProcessorTime - cpu;
+                cpu = process.TotalProcessorTime;
+                return used.Ticks > QuietTime.Ticks / 10;
+            }
+            while (DateTime.UtcNow < deadline && (_ui.TryTake(out var action, QuietTime) || Working() || _requestsInFlight > 0 || Busy() || DateTime.UtcNow < until))
+            {
+                if (action != null)
+                {
+                    Safely(action);
+                }
             }
         }
 
@@ -185,11 +225,22 @@ namespace SetupCompanion.Phone
                     {
                         Line(text, indent, $"{Name(view.Id)}{label.Text}{state}");
                     }
+                    Line(text, indent, label.Error == null ? null : $"{Name(view.Id)}error: {label.Error}");
                     return;
+                case Android.Support.Design.Widget.TextInputLayout input:
+                    Line(text, indent, input.Error == null ? null : $"{Name(view.Id)}error: {input.Error}");
+                    break;
                 case Toolbar bar:
                     Line(text, indent, bar.Title);
                     Line(text, indent, bar.Subtitle);
                     break;
+                case ImageView image when image.ImageBitmap != null:
+                    text.AppendLine($"{indent}{Name(view.Id)}picture {image.ImageBitmap.Width}x{image.ImageBitmap.Height}");
+                    return;
+                case MapView map when map.Map?.CameraPosition != null:
+                    text.AppendLine($"{indent}map {Name(view.Id)}camera at {map.Map.CameraPosition.Target}");
+                    foreach (var marker in map.Map.Markers) text.AppendLine($"{indent}  marker {marker.Title} at {marker.Position}");
+                    return;
                 case AdapterView _:
                 case RecyclerView _:
                     var rows = (ViewGroup)view;
@@ -225,22 +276,35 @@ namespace SetupCompanion.Phone
         /// <summary>The dialogs shown over the top activity, oldest first.</summary>
         private List<Dialog> Dialogs() => AndroidHost.ShowingDialogs.Where(d => d.Context == Top).ToList();
 
+        /// <summary>The maps shown, the one in the top dialog last.</summary>
+        private List<GoogleMap> Maps() => Screens().SelectMany(Views).OfType<MapView>().Select(m => m.Map).Where(m => m != null).ToList();
+
+        /// <summary>The top activity's content, then the content of each dialog over it.</summary>
+        private IEnumerable<View> Screens() => Dialogs().Select(d => d.ContentView).Prepend(Top?.ContentView);
+
+        /// <summary>The view and its descendants that are shown.</summary>
+        private static IEnumerable<View> Views(View view) => view == null || view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+            : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))).Prepend(view) : new[] { view };
+
+        /// <summary>A progress indicator spins or a list refreshes: the app is still at work.</summary>
+        private bool Busy() => Screens().SelectMany(Views)
+            .Any(v => v is ProgressBar || v.GetType().Name.Contains("Progress") || v is Android.Support.V4.Widget.SwipeRefreshLayout { Refreshing: true });
+
+        private static double Number(string text) => double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+
         private T Find<T>(string name) where T : View
         {
-            var roots = Dialogs().Select(d => d.ContentView).Reverse().Append(Top?.ContentView);
+            var roots = Screens().Reverse();
             return roots.Select(root => root?.FindViewById(Id(name)) as T).FirstOrDefault(view => view != null)
                 ?? throw new ArgumentException($"no {typeof(T).Name} {name} on the screen");
         }
 
         private static void Item(View list, int position)
         {
-            if (list is AdapterView adapterView)
+            // A row that takes taps itself (such as a button) gets the tap; else the list does.
+            if (!((ViewGroup)list).GetChildAt(position).PerformClick())
             {
-                adapterView.PerformItemClick(position);
-            }
-            else
-            {
-                ((ViewGroup)list).GetChildAt(position).PerformClick();
+                ((AdapterView)list).PerformItemClick(position);
             }
         }
 

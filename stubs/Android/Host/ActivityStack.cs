@@ -45,10 +45,15 @@ namespace Android.Host
             Run(() => Top?.OnBackPressed());
         }
 
+        /// <summary>Closes the task: each live activity is destroyed, top first.</summary>
         public void Dispose()
         {
             AndroidHost.ActivityStarted -= OnActivityStarted;
             AndroidHost.ActivityFinished -= OnActivityFinished;
+            foreach (var activity in Enumerable.Reverse(Activities.ToArray()))
+            {
+                TearDown(activity);
+            }
         }
 
         private void OnActivityStarted(object sender, StartedIntent started)
@@ -95,6 +100,23 @@ namespace Android.Host
                 {
                     TearDown(old);
                 }
+            }
+            var existing = (intent.Flags & ActivityFlags.ClearTop) != 0 ? Activities.LastOrDefault(a => a.GetType() == type) : null;
+            if (existing != null)
+            {
+                foreach (var above in Activities.Skip(Activities.IndexOf(existing) + 1).ToArray())
+                {
+                    TearDown(above);
+                }
+                if ((intent.Flags & ActivityFlags.SingleTop) != 0)
+                {
+                    existing.PerformNewIntent(intent);
+                    existing.PerformRestart();
+                    existing.PerformStart();
+                    existing.PerformResume();
+                    return;
+                }
+                TearDown(existing);
             }
             var previous = Top;
             var activity = (Activity)Activator.CreateInstance(type);
