@@ -93,7 +93,7 @@ namespace SetupCompanion.Tests
                 _environment["NMTSETUP_LOCAL_HOST"] = "localhost:" + ((IPEndPoint)untrusted.LocalEndpoint).Port;
                 var screens = Phone(Local, LogIn);
                 Assert.StartsWith("== WelcomeActivity", screens[1]);
-                Assert.Contains("dialog: Error", screens[1]);
+                Assert.Contains("certificate", screens[1]);
             }
         }
 
