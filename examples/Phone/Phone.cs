@@ -18,8 +18,6 @@ using Android.Host;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using MvvmCross.Platform.IoC;
-using MvvmCross.Droid.Platform;
 using SetupCompanion.Droid;
 using RecyclerView = Android.Support.V7.Widget.RecyclerView;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
@@ -61,15 +59,9 @@ namespace SetupCompanion.Phone
             }));
         }
 
-        /// <summary>A phone just switched on: no app state from an earlier run in this process.</summary>
+        /// <summary>A phone just switched on (one a process): the thread that creates it is the UI thread.</summary>
         public Phone()
         {
-            MvxSimpleIoCContainer.Initialize();
-            MvxAndroidSetupSingleton.Reset();
-            AndroidHost.StartedIntents.Clear();
-            AndroidHost.ShowingDialogs.Clear();
-            AndroidHost.Toasts.Clear();
-            AndroidHost.Snackbars.Clear();
             AndroidHost.UiThread = action =>
             {
                 if (Thread.CurrentThread == _uiThread)
@@ -85,9 +77,9 @@ namespace SetupCompanion.Phone
         }
 
         /// <summary>How long the UI thread must stay idle before the screen counts as settled.</summary>
-        public static TimeSpan QuietTime { get; set; } = TimeSpan.FromMilliseconds(300);
+        private static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(300);
 
-        public Activity Top => _stack.Top;
+        private Activity Top => _stack.Top;
 
         public string Start()
         {

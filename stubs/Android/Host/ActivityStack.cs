@@ -45,15 +45,10 @@ namespace Android.Host
             Run(() => Top?.OnBackPressed());
         }
 
-        /// <summary>Closes the task: each live activity is destroyed, top first.</summary>
         public void Dispose()
         {
             AndroidHost.ActivityStarted -= OnActivityStarted;
             AndroidHost.ActivityFinished -= OnActivityFinished;
-            foreach (var activity in Enumerable.Reverse(Activities.ToArray()))
-            {
-                TearDown(activity);
-            }
         }
 
         private void OnActivityStarted(object sender, StartedIntent started)
