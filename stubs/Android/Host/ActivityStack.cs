@@ -1,7 +1,8 @@
 /* Stand-in only (no real Android counterpart): plays Android's activity manager. It creates the
  * app's activity that each started intent names and runs its lifecycle, keeps the back stack
- * (cleared by ClearTask), tears an activity down when it finishes and hands its result to the
- * activity that started it for one. Intents for other apps are only recorded by AndroidHost. */
+ * (cleared by ClearTask, and by ClearTop from an earlier instance of the started activity up),
+ * tears an activity down when it finishes and hands its result to the activity that started it
+ * for one. Intents for other apps are only recorded by AndroidHost. */
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,29 +90,12 @@ namespace Android.Host
         private void Start(Intent intent, Activity caller, int requestCode)
         {
             var type = intent.Component?.Type ?? throw new ActivityNotFoundException($"No activity handles {intent}");
-            if ((intent.Flags & ActivityFlags.ClearTask) != 0)
+            // ClearTask clears the whole stack; ClearTop clears it from the last instance of the activity up.
+            var clearFrom = (intent.Flags & ActivityFlags.ClearTask) != 0 ? 0
+                : (intent.Flags & ActivityFlags.ClearTop) != 0 ? Activities.FindLastIndex(a => a.GetType() == type) : -1;
+            foreach (var old in clearFrom < 0 ? new Activity[0] : Activities.Skip(clearFrom).ToArray())
             {
-                foreach (var old in Activities.ToArray())
-                {
-                    TearDown(old);
-                }
-            }
-            var existing = (intent.Flags & ActivityFlags.ClearTop) != 0 ? Activities.LastOrDefault(a => a.GetType() == type) : null;
-            if (existing != null)
-            {
-                foreach (var above in Activities.Skip(Activities.IndexOf(existing) + 1).ToArray())
-                {
-                    TearDown(above);
-                }
-                if ((intent.Flags & ActivityFlags.SingleTop) != 0)
-                {
-                    existing.PerformNewIntent(intent);
-                    existing.PerformRestart();
-                    existing.PerformStart();
-                    existing.PerformResume();
-                    return;
-                }
-                TearDown(existing);
+                TearDown(old);
             }
             var previous = Top;
             var activity = (Activity)Activator.CreateInstance(type);
