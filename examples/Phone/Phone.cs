@@ -241,7 +241,7 @@ namespace SetupCompanion.Phone
                     {
                         var row = new StringBuilder();
                         Describe(rows.GetChildAt(i), row, "");
-                        text.AppendLine($"{indent}  {i}: {string.Join(" | ", row.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))}");
+                        text.AppendLine($"{indent}  {i}: {Join(" | ", row.ToString())}");
                     }
                     return;
             }
@@ -256,9 +256,13 @@ namespace SetupCompanion.Phone
         {
             if (!string.IsNullOrEmpty(line))
             {
-                text.AppendLine(indent + string.Join(" / ", line.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0)));
+                text.AppendLine(indent + Join(" / ", line));
             }
         }
+
+        /// <summary>The text's non-empty lines, trimmed, on one line.</summary>
+        private static string Join(string separator, string text) =>
+            string.Join(separator, text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));
 
         /// <summary>"name: " for a view with an id, else nothing.</summary>
         private static string Name(int id) => IdNames.TryGetValue(id, out var name) ? name + ": " : "";
