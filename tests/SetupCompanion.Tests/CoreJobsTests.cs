@@ -86,6 +86,13 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
+        public void J5_StatusBarDarkeningUsesTheSrgbCurveForDarkChannels()
+        {
+            Assert.Equal(2.74, SetupCompanion.Droid.Views.ColorUtils.RgbToLab(10, 10, 10).L, 2);
+            Assert.Equal(10f, SetupCompanion.Droid.Views.ColorUtils.Lab2Rgb(2.74f, 0, 0).R);
+        }
+
+        [Fact]
         public void J3_DeveloperScreenSavesTheChosenApi()
         {
             var developer = CoreHost.Start().Load<DeveloperViewModel>();

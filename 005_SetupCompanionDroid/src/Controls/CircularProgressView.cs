@@ -46,7 +46,7 @@ namespace SetupCompanion.Droid.Controls
 
         /// <summary>
         /// The JNI-handle constructor never creates the drawable, so it is built here if it is
-        /// missing.
+        /// missing, over the view's current size; until then sizing and drawing skip it.
         /// </summary>
         protected override void OnVisibilityChanged(View changedView, ViewStates visibility)
         {
@@ -56,6 +56,7 @@ namespace SetupCompanion.Droid.Controls
                 Log.Debug(nameof(CircularProgressView), "Drawable was null, wtf?");
                 _drawable = new CircularProgressDrawable(Color.Argb(255, 98, 112, 27), 15);
                 _drawable.SetCallback(this);
+                _drawable.SetBounds(0, 0, Width, Height);
             }
             
             if (visibility == ViewStates.Visible)
@@ -73,13 +74,13 @@ namespace SetupCompanion.Droid.Controls
         protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
         {
             base.OnSizeChanged(w, h, oldw, oldh);
-            _drawable.SetBounds(0, 0, w, h);
+            _drawable?.SetBounds(0, 0, w, h);
         }
 
         public override void Draw(Canvas canvas)
         {
             base.Draw(canvas);
-            _drawable.Draw(canvas);
+            _drawable?.Draw(canvas);
         }
 
         protected override bool VerifyDrawable(Drawable who)

@@ -91,24 +91,26 @@ namespace SetupCompanion.Droid.CustomDrawables
         }
 
         /// <summary>
-        /// Each line spans the full bounds. For example, 100 by 60 bounds give a horizontal line at
-        /// y 30 from x 0 to 100 and a vertical line at x 50 from y 0 to 60. The background pair is
+        /// Each line spans the full bounds. For example, bounds from 0,0 to 100,60 give a horizontal
+        /// line at y 30 from x 0 to 100 and a vertical line at x 50 from y 0 to 60. The background pair is
         /// drawn first, so with the default widths of 5 and 3 the front line sits in the middle of
         /// the wider one.
         /// </summary>
         public override void Draw(Canvas canvas)
         {
+            var left = Bounds.Left;
+            var top = Bounds.Top;
             var width = Bounds.Width();
             var height = Bounds.Height();
 
             if (DrawBackgroundStroke)
             {
-                canvas.DrawLine(0, height / 2f, width, height / 2f, _backgroundStrokePaint);
-                canvas.DrawLine(width / 2f, 0, width / 2f, height, _backgroundStrokePaint);
+                canvas.DrawLine(left, top + height / 2f, left + width, top + height / 2f, _backgroundStrokePaint);
+                canvas.DrawLine(left + width / 2f, top, left + width / 2f, top + height, _backgroundStrokePaint);
             }
 
-            canvas.DrawLine(0, height / 2f, width, height / 2f, _strokePaint);
-            canvas.DrawLine(width / 2f, 0, width / 2f, height, _strokePaint);
+            canvas.DrawLine(left, top + height / 2f, left + width, top + height / 2f, _strokePaint);
+            canvas.DrawLine(left + width / 2f, top, left + width / 2f, top + height, _strokePaint);
         }
 
         public override void SetAlpha(int alpha)
@@ -128,10 +130,10 @@ namespace SetupCompanion.Droid.CustomDrawables
         }
 
         /// <summary>
-        /// Reported as transparent because only the two lines are painted and the rest of the
+        /// Reported as translucent because only the two lines are painted and the rest of the
         /// bounds is left as it was.
         /// </summary>
-        public override int Opacity => (int) Format.Transparent;
+        public override int Opacity => (int) Format.Translucent;
 
         public CrosshairDrawable(Color? strokeColor, Color? backgroundStrokeColor, bool drawBackgroundStroke = false,
             int alpha = 255, int strokeWidth = 3, int backgroundStrokeWidth = 5)

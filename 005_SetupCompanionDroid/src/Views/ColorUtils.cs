@@ -29,7 +29,7 @@ namespace SetupCompanion.Droid.Views
         {
             if ((r = r / 255.0f) <= 0.04045)
             {
-                return r / 19.92f;
+                return r / 12.92f;
             }
 
             return (Single)Math.Pow(((r + 0.055f) / 1.055f), 2.4f);
@@ -116,7 +116,7 @@ namespace SetupCompanion.Droid.Views
         private static Single XyzRgb(Single r)
         {
             return (Single)Math.Round(255d * (r <= 0.00304f
-                                                ? 19.92f * r
+                                                ? 12.92f * r
                                                 : 1.055f * Math.Pow(r, 1 / 2.4f) - 0.055f));
         }
 

@@ -368,9 +368,9 @@ namespace SetupCompanion.Droid.Views
             Window.ReturnTransition = transition;
         }
 
-        protected override void OnResume()
+        protected override void OnStart()
         {
-            base.OnResume();
+            base.OnStart();
             HookUpEventHandlersAndSubscriptions();
             ViewModel.Picture.RaiseAllPropertiesChanged();
             ViewModel.Picture.DownloadPictureCommand.Execute(null);

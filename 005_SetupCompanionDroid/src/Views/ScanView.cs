@@ -147,6 +147,13 @@ namespace SetupCompanion.Droid.Views
 			}
 		}
 
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			Intent = intent;
+			OnPostCreate(null);
+		}
+
 		void ShutdownScan()
 		{
 			Log.Debug("ScanView", "Shut down scanner");
@@ -268,7 +275,7 @@ namespace SetupCompanion.Droid.Views
 			});
 		}
 
-		protected override void OnResume()
+		protected override async void OnResume()
 		{
 			Log.Debug("ScanView", "OnResume");
 			base.OnResume();
@@ -306,7 +313,7 @@ namespace SetupCompanion.Droid.Views
 				}
 				else
 				{
-					if (AskCameraPermission().GetAwaiter().GetResult())
+					if (await AskCameraPermission())
 					{
 						_scannerFragment = GetNewScannerFragment();
 						SupportFragmentManager.BeginTransaction()

@@ -133,9 +133,9 @@ namespace SetupCompanion.Droid.Views
             NavUtils.NavigateUpFromSameTask(this);
         }
 
-        protected override void OnResume()
+        protected override void OnStart()
         {
-            base.OnResume();
+            base.OnStart();
             if(_progressDialog == null)
             {
                 EnsureDialog();
@@ -153,6 +153,12 @@ namespace SetupCompanion.Droid.Views
             _savingSubscription?.Dispose();
             ViewModel.Dismissing();
             base.OnStop();
+        }
+
+        protected override void OnDestroy()
+        {
+            DismissDialog();
+            base.OnDestroy();
         }
     }
 }

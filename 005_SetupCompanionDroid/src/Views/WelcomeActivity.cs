@@ -50,6 +50,12 @@ namespace SetupCompanion.Droid.Views
             base.Dispose(disposing);
         }
 
+        protected override void OnDestroy()
+        {
+            _dialog?.Dismiss();
+            base.OnDestroy();
+        }
+
         private void ShowError()
         {
             if (string.IsNullOrEmpty(ViewModel.Error))
