@@ -26,7 +26,7 @@ namespace SetupCompanion.Phone
 {
     public class Phone : IDisposable
     {
-        public const string Commands = "tap ID | type ID TEXT | menu ID | item LIST N | pull ID | dialog BUTTON | back | nfc URI | scan TEXT | picture FILE | gps LAT LON | pan LAT LON | wait SECONDS | quit";
+        public const string Commands = "tap ID | type ID TEXT | menu ID | item LIST N | pull ID | dialog BUTTON | back | nfc URI | scan TEXT | picture FILE | gps LAT LON | pan LAT LON | linkloss | wait SECONDS | quit";
 
         /// <summary>The app's view ids by name, and Android's own as "android:" and their name in lower case (android:home, android:list).</summary>
         private static readonly Dictionary<string, int> Ids = typeof(Resource.Id).GetFields().Select(f => (f.Name, f))
@@ -104,6 +104,7 @@ namespace SetupCompanion.Phone
                 case "gps": Run(() => Maps().ForEach(map => map.SimulateMyLocation(Number(arg), Number(rest)))); break;
                 case "pan": Run(() => Maps().Last().SimulateUserCameraMove(new LatLng(Number(arg), Number(rest)))); break;
                 case "back": Run(() => _stack.Back()); break;
+                case "linkloss": Run(() => ((Plugin.BLE.Simulated.SimulatedAdapter)MvvmCross.Platform.Mvx.Resolve<Plugin.BLE.Abstractions.Contracts.IAdapter>()).LoseConnections()); break;
                 case "wait": Run(() => { }, TimeSpan.FromSeconds(Number(arg))); break;
                 case "nfc": Run(() => Nfc(arg)); break;
                 case "scan": Run(() => Scan(line.Trim().Substring(5))); break;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -90,6 +91,28 @@ namespace SetupCompanion.Tests
         {
             Assert.Equal(2.74, SetupCompanion.Droid.Views.ColorUtils.RgbToLab(10, 10, 10).L, 2);
             Assert.Equal(10f, SetupCompanion.Droid.Views.ColorUtils.Lab2Rgb(2.74f, 0, 0).R);
+        }
+
+        [Fact]
+        public void J7_OtherResourcesEmptyOnceAllAreUnbound()
+        {
+            CoreHost.Start();
+            var others = Mvx.IocConstruct<OtherInfoCollectionViewModel>();
+            var other = new OtherResourceV1 { Name = "VMT", Resource = new ResourceV1 { Serial = "4450001" }, Binding = new BindingV1 { ResourceId = Guid.NewGuid() } };
+            others.Resource = new ResourceUseV1 { OtherResources = new List<OtherResourceV1> { other } };
+            Assert.True(others.HasOtherResources);
+            others.Resource = new ResourceUseV1 { OtherResources = new List<OtherResourceV1>() };
+            Assert.False(others.HasOtherResources);
+            Assert.Empty(others.OtherInfoViewModels);
+        }
+
+        [Fact]
+        public void J11_StaticAddressesAreCheckedDigitByDigit()
+        {
+            var device = new VMTDeviceViewModel(null) { StaticIp = "192.168.1.100" };
+            Assert.Null(device.StaticIpError);
+            device.StaticIp = "192.168.1.1\u200B\u200C";
+            Assert.Equal(AppStrings.WifiIpInvalid, device.StaticIpError);
         }
 
         [Fact]

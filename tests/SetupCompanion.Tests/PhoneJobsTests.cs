@@ -64,6 +64,7 @@ namespace SetupCompanion.Tests
             var welcome = Phone("{}")[0];
             Assert.StartsWith("== WelcomeActivity: Setup Companion ==", welcome);
             Assert.Contains("loginButton: Log in", welcome);
+            Assert.Contains("api_label: Version 1.0.0R - Prod", welcome);
             Assert.StartsWith("== ScanView: Monitor Setup ==", Phone("{\"token\":\"t0k\"}")[0]);
         }
 
@@ -221,6 +222,16 @@ namespace SetupCompanion.Tests
             Assert.Contains("wifi_status: Not connected to wifi", screens[5]);
             Assert.Contains("wifi_status: Connected to wifi", screens[10]);
             Assert.StartsWith("== HomeView", screens[11]);
+        }
+
+        [Fact]
+        public void J11_ItsBoxIsFoundAmongOthersAndALostLinkIsMadeAgain()
+        {
+            _environment["SETUPCOMPANION_VMT_SERIAL"] = "!4450998,4450999,4450001";
+            var screens = Phone(Local, ToHome("4450001", "menu vmt", "linkloss", "type wifi_ssid SiteNet",
+                "type wifi_password supersecret", "tap wifi_enable_switch", "tap save_button", "wait 11"));
+            Assert.Contains("homeItemConnected: Connected", screens[6]);
+            Assert.Contains("wifi_status: Connected to wifi", screens[11]);
         }
 
         [Fact]

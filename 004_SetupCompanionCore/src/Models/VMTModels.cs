@@ -380,7 +380,7 @@ namespace SetupCompanion.Core.Models
         private static bool ValidateIPv4KindOf(string ip)
         {
             var ipV4Check = new Regex(
-                "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9\u200C\u200B]{2}|2[0-4][0-9]|25[0-5])$");
+                "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
             return ipV4Check.IsMatch(ip);
         }
 

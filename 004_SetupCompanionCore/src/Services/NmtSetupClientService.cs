@@ -19,6 +19,7 @@ namespace SetupCompanion.Core.Services
     {
         private ResourceUseV1 _resource;
         private INmtSetupApi _nmtSetupApi;
+        private HttpClient _httpClient;
         public bool ShouldRefresh { get; set; }
 
         public string Serial { get; private set; }
@@ -71,12 +72,15 @@ namespace SetupCompanion.Core.Services
             var httpClient = CreateHttpClient();
             httpClient.BaseAddress = new Uri(GetBaseUrl());
             _nmtSetupApi = RestService.For<INmtSetupApi>(httpClient);
+            _httpClient = httpClient;
             return _nmtSetupApi;
         }
 
         public void LogOut()
         {
             _nmtSetupApi = null;
+            _httpClient?.Dispose();
+            _httpClient = null;
         }
 
         public async Task<UserInfoV1> GetUserInfoAsync(CancellationToken token = default)
@@ -163,11 +167,13 @@ namespace SetupCompanion.Core.Services
 
         private static async Task<byte[]> InternalDownloadPictureFromUrlAsync(string url)
         {
-            var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(url).ConfigureAwait(false);
-            if (response.IsSuccessStatusCode)
+            using (var httpClient = new HttpClient())
+            using (var response = await httpClient.GetAsync(url).ConfigureAwait(false))
             {
-                return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                if (response.IsSuccessStatusCode)
+                {
+                    return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                }
             }
 
             return null;

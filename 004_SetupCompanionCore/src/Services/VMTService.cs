@@ -226,9 +226,9 @@ namespace SetupCompanion.Core.Services
 
         private async Task ProcessQueue(CancellationToken token = default)
         {
-            try
+            while (!token.IsCancellationRequested)
             {
-                while (!token.IsCancellationRequested)
+                try
                 {
                     if (_deviceQueue.TryDequeue(out var device))
                     {
@@ -244,10 +244,10 @@ namespace SetupCompanion.Core.Services
 
                     await Task.Delay(100, token);
                 }
-            }
-            catch (Exception e)
-            {
-                Mvx.TaggedWarning(TAG, $"ProcessQueue threw an exception: {e}");
+                catch (Exception e)
+                {
+                    Mvx.TaggedWarning(TAG, $"ProcessQueue threw an exception: {e}");
+                }
             }
         }
 
@@ -1002,6 +1002,7 @@ namespace SetupCompanion.Core.Services
                 }
 
                 await Adapter.ConnectToDeviceAsync(bleDevice).ConfigureAwait(false);
+                IsConnected = true;
 
                 HockeyApp.MetricsManager.TrackEvent("VMTDeviceConnectionLost", new Dictionary<string, string>
                 {
@@ -1011,12 +1012,19 @@ namespace SetupCompanion.Core.Services
                     ["Mode"] = ConnectedDevice?.Mode,
                 });
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Mvx.TaggedWarning(TAG, $"Reconnecting after the connection was lost failed: {ex}");
+            }
         }
 
         private void OnDeviceDisconnected(object sender, DeviceEventArgs e)
         {
+            if (e.Device != ConnectedDevice?.BleDevice)
+            {
+                return;
+            }
+
             ConnectedDevice?.BleDevice?.Dispose();
             ConnectedDevice = null;
 

@@ -157,7 +157,7 @@ namespace SetupCompanion.Core.ViewModels
 
     private static bool AlmostEqual(double a, double b)
     {
-      return Math.Abs(a - b) < Math.Abs(a) * 1e-6;
+      return Math.Abs(a - b) <= Math.Abs(a) * 1e-6;
     }
 
     private MvxCommand _locationFromGpsCommand;

@@ -19,7 +19,7 @@ namespace SetupCompanion.Core.ViewModels
     public override void OnResourceSet()
     {
       if (Resource?.OtherResources == null) return;
-      if (!Resource.OtherResources.Any()) return;
+      if (!Resource.OtherResources.Any() && OtherInfoViewModels == null) return;
       if (OtherInfoViewModels == null)
         OtherInfoViewModels = new MvxObservableCollection<OtherInfoViewModel>();
 

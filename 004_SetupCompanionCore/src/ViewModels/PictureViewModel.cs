@@ -41,6 +41,7 @@ namespace SetupCompanion.Core.ViewModels
             }
 
             ImageUrl = Resource.Location.ImageUrl;
+            Bytes = null;
             DownloadPictureCommand.Execute(null);
         }
 
@@ -167,6 +168,7 @@ namespace SetupCompanion.Core.ViewModels
             {
                 try
                 {
+                    using (pictureStream)
                     using (var memoryStream = new MemoryStream())
                     {
                         // Copy the picture stream to a memory stream so we can use the bytes
@@ -174,8 +176,10 @@ namespace SetupCompanion.Core.ViewModels
 
                         // Save it to bytes
                         Bytes = memoryStream.ToArray();
-                        pictureStream.Dispose();
                     }
+
+                    // Flag that the data needs to be saved
+                    IsDirty = true;
                 }
                 catch (Exception ex)
                 {
@@ -183,9 +187,6 @@ namespace SetupCompanion.Core.ViewModels
                     IsDirty = false;
                 }
             }).ConfigureAwait(false);
-
-            // Flag that the data needs to be saved
-            IsDirty = true;
         }
 
         private MvxAsyncCommand _savePictureCommand;

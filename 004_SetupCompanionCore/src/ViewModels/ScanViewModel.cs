@@ -183,7 +183,7 @@ namespace SetupCompanion.Core.ViewModels
                             break;
                     }
 
-                    MetricsManager.TrackEvent("LoadResourceError", new Dictionary<string, string> { { "Serial", Serial }, { "Message", message } });
+                    MetricsManager.TrackEvent("LoadResourceError", new Dictionary<string, string> { { "Serial", serial }, { "Message", message } });
 
                     if (doReturnToWelcome)
                     {

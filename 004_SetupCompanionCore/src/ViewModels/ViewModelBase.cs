@@ -20,7 +20,7 @@ namespace SetupCompanion.Core.ViewModels
         public ISettings Settings { get; }
         protected INmtSetupClientService Service { get; }
 
-        public string Environment => Settings.GetValue("api", "Dev");
+        public string Environment => Settings.GetValue("api", "Prod");
 
         public string GetBuildConfiguration()
         {

@@ -1,11 +1,14 @@
 /* Stand-in for Plugin.BLE's adapter (not served here, and there is no Bluetooth radio): a simulated
- * adapter with one simulated VMT box (SimulatedVmt) in range. A scan raises DeviceDiscovered for the
- * box when it is in range, with a new device handle, then ScanTimeoutElapsed after ScanTimeout ms
- * unless its cancellation token ends it first. Connecting needs the box in range; disconnecting a
- * connected device raises DeviceDisconnected; taking the box out of range (InRange false) drops its
- * connections with DeviceConnectionLost. GATT calls on a device that is not connected fail. */
+ * adapter with simulated VMT boxes (SimulatedVmt) in range. Their serials are the environment variable
+ * SETUPCOMPANION_VMT_SERIAL, comma separated (4450001 when it is not set); a serial with a leading '!'
+ * is a box that a scan hears but that cannot be connected, as at the edge of range. A scan raises
+ * DeviceDiscovered for each box, in that order, with new device handles, then ScanTimeoutElapsed
+ * after ScanTimeout ms unless its cancellation token ends it first. Disconnecting a connected device
+ * raises DeviceDisconnected; LoseConnections drops every connection with DeviceConnectionLost, as a
+ * link loss does. GATT calls on a device that is not connected fail. */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Plugin.BLE.Abstractions;
@@ -17,7 +20,6 @@ namespace Plugin.BLE.Simulated
     public class SimulatedAdapter : IAdapter
     {
         private readonly List<SimulatedDevice> _connected = new List<SimulatedDevice>();
-        private volatile bool _inRange = true;
 
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
 
@@ -31,21 +33,15 @@ namespace Plugin.BLE.Simulated
 
         public ScanMode ScanMode { get; set; }
 
-        public SimulatedVmt Vmt { get; } = new SimulatedVmt();
+        public List<SimulatedVmt> Vmts { get; } = (Environment.GetEnvironmentVariable(SimulatedVmt.EnvironmentVariable) ?? "")
+            .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(serial => serial.Trim()).DefaultIfEmpty("4450001")
+            .Select(serial => new SimulatedVmt(serial.TrimStart('!'), serial.StartsWith("!"))).ToList();
 
-        public bool InRange
+        public void LoseConnections()
         {
-            get => _inRange;
-            set
+            foreach (var device in Drop(null))
             {
-                _inRange = value;
-                if (!value)
-                {
-                    foreach (var device in Drop(null))
-                    {
-                        DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs(device));
-                    }
-                }
+                DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs(device));
             }
         }
 
@@ -56,9 +52,9 @@ namespace Plugin.BLE.Simulated
                 return;
             }
 
-            if (_inRange)
+            foreach (var vmt in Vmts)
             {
-                DeviceDiscovered?.Invoke(this, new DeviceEventArgs(new SimulatedDevice(this)));
+                DeviceDiscovered?.Invoke(this, new DeviceEventArgs(new SimulatedDevice(this, vmt)));
             }
 
             try
@@ -76,7 +72,7 @@ namespace Plugin.BLE.Simulated
         public Task ConnectToDeviceAsync(IDevice device)
         {
             var simulated = Own(device);
-            if (!_inRange)
+            if (simulated.Vmt.Unreachable)
             {
                 throw new InvalidOperationException($"{device.Name} is out of range");
             }
@@ -130,21 +126,24 @@ namespace Plugin.BLE.Simulated
 
     internal class SimulatedDevice : IDevice
     {
-        public SimulatedDevice(SimulatedAdapter adapter)
+        public SimulatedDevice(SimulatedAdapter adapter, SimulatedVmt vmt)
         {
             Adapter = adapter;
+            Vmt = vmt;
         }
 
         public SimulatedAdapter Adapter { get; }
 
+        public SimulatedVmt Vmt { get; }
+
         public bool IsDisposed { get; private set; }
 
-        public string Name => Adapter.Vmt.Name;
+        public string Name => Vmt.Name;
 
         public Task<IService> GetServiceAsync(Guid id)
         {
             EnsureConnected();
-            return Task.FromResult<IService>(Adapter.Vmt.HasService(id) ? new SimulatedService(this, id) : null);
+            return Task.FromResult<IService>(Vmt.HasService(id) ? new SimulatedService(this, id) : null);
         }
 
         public void EnsureConnected()
@@ -176,7 +175,7 @@ namespace Plugin.BLE.Simulated
         public Task<ICharacteristic> GetCharacteristicAsync(Guid id)
         {
             _device.EnsureConnected();
-            var access = _device.Adapter.Vmt.AccessOf(_id, id);
+            var access = _device.Vmt.AccessOf(_id, id);
             return Task.FromResult<ICharacteristic>(access == 0 ? null : new SimulatedCharacteristic(_device, id, access));
         }
     }
@@ -202,13 +201,13 @@ namespace Plugin.BLE.Simulated
         public Task<byte[]> ReadAsync()
         {
             _device.EnsureConnected();
-            return CanRead ? Task.FromResult(_device.Adapter.Vmt.ReadValue(Uuid)) : throw new InvalidOperationException($"Characteristic {Uuid} cannot be read");
+            return CanRead ? Task.FromResult(_device.Vmt.ReadValue(Uuid)) : throw new InvalidOperationException($"Characteristic {Uuid} cannot be read");
         }
 
         public Task<bool> WriteAsync(byte[] data)
         {
             _device.EnsureConnected();
-            return Task.FromResult((_access & SimulatedVmt.Write) != 0 && _device.Adapter.Vmt.WriteValue(Uuid, data));
+            return Task.FromResult((_access & SimulatedVmt.Write) != 0 && _device.Vmt.WriteValue(Uuid, data));
         }
     }
 }

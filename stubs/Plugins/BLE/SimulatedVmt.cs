@@ -1,6 +1,6 @@
 /* Stand-in for the monitor's VMT box, the Bluetooth LE device that VMTService configures (hardware,
- * not here). Its advertised name is "B&K 4450 S/N " and its serial; the serial is the environment
- * variable SETUPCOMPANION_VMT_SERIAL, or 4450001 when that is not set. It has the GATT services and
+ * not here). Its advertised name is "B&K 4450 S/N " and its serial, which SimulatedAdapter reads from
+ * the environment variable SETUPCOMPANION_VMT_SERIAL. It has the GATT services and
  * characteristics that VMTService uses, in the formats it reads and writes: UTF-8 strings, one byte
  * 0/1 for bools, little-endian ints (one byte for the battery percentage and the 0-4 signal levels).
  * Values are kept in memory and writes are kept. As the box does, a write of 1 to the Wi-Fi reload
@@ -30,10 +30,10 @@ namespace Plugin.BLE.Simulated
         private readonly Dictionary<Guid, Dictionary<Guid, int>> _services = new Dictionary<Guid, Dictionary<Guid, int>>();
         private readonly Dictionary<Guid, byte[]> _values = new Dictionary<Guid, byte[]>();
 
-        public SimulatedVmt()
+        public SimulatedVmt(string serial, bool unreachable)
         {
-            var serial = Environment.GetEnvironmentVariable(EnvironmentVariable);
-            Serial = string.IsNullOrWhiteSpace(serial) ? "4450001" : serial.Trim();
+            Serial = serial;
+            Unreachable = unreachable;
             // Device information, battery: the Bluetooth SIG's standard services and characteristics.
             Add("0000180a-0000-1000-8000-00805f9b34fb", ("00002a25-0000-1000-8000-00805f9b34fb", Read, Text(Serial)),
                 ("00002a28-0000-1000-8000-00805f9b34fb", Read, Text("2.1.0")));
@@ -55,6 +55,9 @@ namespace Plugin.BLE.Simulated
         }
 
         public string Serial { get; }
+
+        /// <summary>Whether connecting to the box fails although a scan hears it.</summary>
+        public bool Unreachable { get; }
 
         public string Name => "B&K 4450 S/N " + Serial;
 
