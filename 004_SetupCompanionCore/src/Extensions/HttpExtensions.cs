@@ -19,15 +19,7 @@ namespace SetupCompanion.Core.Extensions
 
         public static Dictionary<string, string> ParseQueryString(this string uriString)
         {
-            var uri = new Uri(uriString);
-
-            var queryString = uri.Query.Substring(uri.Query.IndexOf('?') + 1);
-            var parts = queryString.Split('&').Select(o => o.Split(new[] {'='}, 2)).Where(items => items.Count() == 2);
-
-            var keys = parts.Select(pair => Uri.UnescapeDataString(pair[0]));
-            var values = parts.Select(pair => Uri.UnescapeDataString(pair[1]));
-
-            return keys.Zip(values, (key, value) => new {key, value}).GroupBy(item => item.key).ToDictionary(group => group.Key, group => group.Last().value);
+            return new Uri(uriString).ParseQueryString();
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Plugin.BLE.Simulated
 {
     public class SimulatedAdapter : IAdapter
     {
+        public const string EnvironmentVariable = "SETUPCOMPANION_VMT_SERIAL";
+
         private readonly List<SimulatedDevice> _connected = new List<SimulatedDevice>();
 
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
@@ -33,7 +35,7 @@ namespace Plugin.BLE.Simulated
 
         public ScanMode ScanMode { get; set; }
 
-        public List<SimulatedVmt> Vmts { get; } = (Environment.GetEnvironmentVariable(SimulatedVmt.EnvironmentVariable) ?? "")
+        public List<SimulatedVmt> Vmts { get; } = (Environment.GetEnvironmentVariable(EnvironmentVariable) ?? "")
             .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(serial => serial.Trim()).DefaultIfEmpty("4450001")
             .Select(serial => new SimulatedVmt(serial.TrimStart('!'), serial.StartsWith("!"))).ToList();
 

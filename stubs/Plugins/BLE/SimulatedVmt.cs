@@ -15,7 +15,6 @@ namespace Plugin.BLE.Simulated
 {
     public class SimulatedVmt
     {
-        public const string EnvironmentVariable = "SETUPCOMPANION_VMT_SERIAL";
         internal const int Read = 1, Write = 2, ReadWrite = 3;
 
         private const string WifiEnable = "df1b28ab-d150-4033-9be1-91cade13c271", WifiReload = "8c3363e7-1c87-4535-8442-caff3a553fb2",
