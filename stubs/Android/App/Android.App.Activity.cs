@@ -49,10 +49,6 @@ namespace Android.App
         public virtual void OnCreate()
         {
         }
-
-        public virtual void OnTerminate()
-        {
-        }
     }
 
     public class Activity : ContextThemeWrapper
@@ -96,8 +92,6 @@ namespace Android.App
         public ActivityState State { get; private set; } = ActivityState.Initialized;
 
         public bool IsFinishing { get; private set; }
-
-        public bool IsDestroyed => State == ActivityState.Destroyed;
 
         /// <summary>Stand-in only: the result set with SetResult (Canceled by default).</summary>
         public Result ResultCode { get; private set; } = Result.Canceled;
@@ -260,11 +254,6 @@ namespace Android.App
             AndroidHost.RecordFinish(this);
         }
 
-        public virtual void FinishAffinity()
-        {
-            Finish();
-        }
-
         // ---- lifecycle hooks ----
 
         protected virtual void OnCreate(Bundle savedInstanceState)
@@ -315,10 +304,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState)
-        {
-        }
-
         protected virtual void OnTitleChanged(Java.Lang.ICharSequence title, Color color)
         {
         }
@@ -339,10 +324,6 @@ namespace Android.App
         public virtual View OnCreateView(View parent, string name, Context context, IAttributeSet attrs)
         {
             return null;
-        }
-
-        public virtual void OnWindowFocusChanged(bool hasFocus)
-        {
         }
 
         // ---- options menu ----
@@ -368,9 +349,6 @@ namespace Android.App
             _menuInvalidated = true;
         }
 
-        /// <summary>Stand-in only: true when the menu needs OnCreateOptionsMenu again.</summary>
-        public bool OptionsMenuInvalidated => _menuInvalidated;
-
         /// <summary>
         /// Stand-in only: what the system does before showing the action bar's menu: creates the menu
         /// (OnCreateOptionsMenu) when new or invalidated, then prepares it (OnPrepareOptionsMenu).
@@ -392,9 +370,6 @@ namespace Android.App
 
             return OnPrepareOptionsMenu(_optionsMenu) ? _optionsMenu : null;
         }
-
-        /// <summary>Stand-in only: the menu as last built (null before the first PerformPrepareOptionsMenu).</summary>
-        public IMenu OptionsMenu => _optionsMenu;
 
         /// <summary>
         /// Stand-in only: a tap on a menu item (or on the home/up button with Android.Resource.Id.Home).
@@ -490,16 +465,6 @@ namespace Android.App
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data)
         {
             OnActivityResult(requestCode, resultCode, data);
-        }
-
-        public void PerformSaveInstanceState(Bundle outState)
-        {
-            OnSaveInstanceState(outState);
-        }
-
-        public void PerformConfigurationChanged(Configuration newConfig)
-        {
-            OnConfigurationChanged(newConfig);
         }
     }
 }

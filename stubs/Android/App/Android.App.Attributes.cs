@@ -54,12 +54,6 @@ namespace Android.App
 
         public bool NoHistory { get; set; }
 
-        public bool Exported { get; set; }
-
-        public bool ClearTaskOnLaunch { get; set; }
-
-        public bool FinishOnTaskLaunch { get; set; }
-
         public bool ExcludeFromRecents { get; set; }
 
         public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
@@ -71,8 +65,6 @@ namespace Android.App
         public SoftInput WindowSoftInputMode { get; set; }
 
         public Type ParentActivity { get; set; }
-
-        public string TaskAffinity { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -91,19 +83,9 @@ namespace Android.App
 
         public string DataHost { get; set; }
 
-        public string DataPath { get; set; }
-
-        public string DataPathPrefix { get; set; }
-
-        public string DataPathPattern { get; set; }
-
-        public string DataMimeType { get; set; }
-
         public string Label { get; set; }
 
         public string Icon { get; set; }
-
-        public int Priority { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true, Inherited = false)]
@@ -129,9 +111,5 @@ namespace Android.App
         public string Icon { get; set; }
 
         public string Theme { get; set; }
-
-        public bool Debuggable { get; set; }
-
-        public bool AllowBackup { get; set; }
     }
 }

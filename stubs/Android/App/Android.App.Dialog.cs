@@ -48,8 +48,6 @@ namespace Android.App
 
         public bool Cancelable { get; private set; } = true;
 
-        public bool CanceledOnTouchOutside { get; private set; } = true;
-
         /// <summary>Stand-in only: the title as text.</summary>
         public string Title { get; private set; }
 
@@ -96,11 +94,6 @@ namespace Android.App
         public void SetCancelable(bool flag)
         {
             Cancelable = flag;
-        }
-
-        public void SetCanceledOnTouchOutside(bool cancel)
-        {
-            CanceledOnTouchOutside = cancel;
         }
 
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener)

@@ -112,10 +112,6 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Portrait;
-
-        public int ScreenWidthDp { get; set; }
-
-        public int ScreenHeightDp { get; set; }
     }
 
     public class Resources : Java.Lang.Object

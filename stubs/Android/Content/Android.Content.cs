@@ -36,10 +36,6 @@ namespace Android.Content
 
         public virtual string PackageName => "setupcompanion.droid";
 
-        public virtual Java.IO.File FilesDir => EnsureDir("files");
-
-        public virtual Java.IO.File CacheDir => EnsureDir("cache");
-
         /// <summary>Recorded with the host (AndroidHost.StartedIntents); the host driver starts the activity.</summary>
         public virtual void StartActivity(Intent intent)
         {
@@ -60,13 +56,6 @@ namespace Android.Content
         {
             return Resources.GetString(resId);
         }
-
-        private Java.IO.File EnsureDir(string name)
-        {
-            var file = new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-app", name));
-            file.Mkdirs();
-            return file;
-        }
     }
 
     public class ContextWrapper : Context
@@ -86,11 +75,6 @@ namespace Android.Content
         }
 
         public Context BaseContext { get; private set; }
-
-        protected virtual void AttachBaseContext(Context baseContext)
-        {
-            BaseContext = baseContext;
-        }
     }
 
     [Flags]
@@ -239,19 +223,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetDataAndType(Android.Net.Uri data, string type)
-        {
-            Data = data;
-            Type = type;
-            return this;
-        }
-
-        public Intent SetComponent(ComponentName component)
-        {
-            Component = component;
-            return this;
-        }
-
         public Intent SetClass(Context packageContext, Type type)
         {
             Component = new ComponentName(packageContext, type);
@@ -268,26 +239,6 @@ namespace Android.Content
         {
             Flags = flags;
             return this;
-        }
-
-        public Intent AddCategory(string category)
-        {
-            if (!_categories.Contains(category))
-            {
-                _categories.Add(category);
-            }
-
-            return this;
-        }
-
-        public bool HasCategory(string category)
-        {
-            return _categories.Contains(category);
-        }
-
-        public bool HasExtra(string name)
-        {
-            return _extras != null && _extras.ContainsKey(name);
         }
 
         private Intent Put(string name, object value)
@@ -316,37 +267,11 @@ namespace Android.Content
 
         public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
 
-        public Intent PutExtras(Bundle extras)
-        {
-            (_extras ?? (_extras = new Bundle())).PutAll(extras);
-            return this;
-        }
-
-        public Intent RemoveExtra(string name)
-        {
-            _extras?.Remove(name);
-            return this;
-        }
-
         private object GetExtra(string name) => _extras?.Get(name);
 
         public string GetStringExtra(string name) => GetExtra(name) as string;
 
         public int GetIntExtra(string name, int defaultValue) => GetExtra(name) is int v ? v : defaultValue;
-
-        public long GetLongExtra(string name, long defaultValue) => GetExtra(name) is long v ? v : defaultValue;
-
-        public bool GetBooleanExtra(string name, bool defaultValue) => GetExtra(name) is bool v ? v : defaultValue;
-
-        public double GetDoubleExtra(string name, double defaultValue) => GetExtra(name) is double v ? v : defaultValue;
-
-        public float GetFloatExtra(string name, float defaultValue) => GetExtra(name) is float v ? v : defaultValue;
-
-        public string[] GetStringArrayExtra(string name) => GetExtra(name) as string[];
-
-        public Bundle GetBundleExtra(string name) => GetExtra(name) as Bundle;
-
-        public IParcelable GetParcelableExtra(string name) => GetExtra(name) as IParcelable;
 
         public IParcelable[] GetParcelableArrayExtra(string name) => GetExtra(name) as IParcelable[];
 
@@ -380,11 +305,6 @@ namespace Android.Content
         void Cancel();
 
         void Dismiss();
-    }
-
-    public interface IDialogInterfaceOnClickListener : IJavaObject
-    {
-        void OnClick(IDialogInterface dialog, int which);
     }
 
     public interface IDialogInterfaceOnDismissListener : IJavaObject
@@ -458,15 +378,6 @@ namespace Android.Net
 
         public string Path => System.Uri.TryCreate(_value, UriKind.Absolute, out var u) ? u.AbsolutePath : null;
 
-        public string SchemeSpecificPart
-        {
-            get
-            {
-                var colon = _value.IndexOf(':');
-                return colon >= 0 ? _value.Substring(colon + 1) : _value;
-            }
-        }
-
         public override string ToString()
         {
             return _value;
@@ -488,8 +399,6 @@ namespace Android.Locations
         public double Latitude { get; set; }
 
         public double Longitude { get; set; }
-
-        public double Altitude { get; set; }
 
         public float Accuracy { get; set; }
 

@@ -134,16 +134,6 @@ namespace Android.Gms.Maps.Model
         {
             return new BitmapDescriptor(image, 0);
         }
-
-        public static BitmapDescriptor FromResource(int resourceId)
-        {
-            return new BitmapDescriptor(null, resourceId);
-        }
-
-        public static BitmapDescriptor DefaultMarker()
-        {
-            return new BitmapDescriptor(null, 0);
-        }
     }
 
     public sealed class MarkerOptions : Java.Lang.Object
@@ -171,12 +161,6 @@ namespace Android.Gms.Maps.Model
         public MarkerOptions SetTitle(string title)
         {
             Title = title;
-            return this;
-        }
-
-        public MarkerOptions SetSnippet(string snippet)
-        {
-            Snippet = snippet;
             return this;
         }
 
@@ -284,16 +268,6 @@ namespace Android.Gms.Maps
         {
             return new CameraUpdate(latLng, zoom, null);
         }
-
-        public static CameraUpdate NewCameraPosition(CameraPosition cameraPosition)
-        {
-            return new CameraUpdate(null, null, cameraPosition);
-        }
-
-        public static CameraUpdate ZoomTo(float zoom)
-        {
-            return new CameraUpdate(null, zoom, null);
-        }
     }
 
     public sealed class UiSettings : Java.Lang.Object
@@ -302,17 +276,7 @@ namespace Android.Gms.Maps
 
         public bool RotateGesturesEnabled { get; set; } = true;
 
-        public bool ZoomGesturesEnabled { get; set; } = true;
-
-        public bool ScrollGesturesEnabled { get; set; } = true;
-
-        public bool ZoomControlsEnabled { get; set; }
-
         public bool MapToolbarEnabled { get; set; } = true;
-
-        public bool MyLocationButtonEnabled { get; set; } = true;
-
-        public bool CompassEnabled { get; set; } = true;
     }
 
     public sealed class GoogleMap : Java.Lang.Object

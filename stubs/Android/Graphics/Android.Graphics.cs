@@ -1,11 +1,10 @@
 /* Stand-in for Mono.Android's Android.Graphics (the host, not rebuilt): Color as ARGB bytes,
- * Paint, a Canvas that records what it is asked to draw, Rect/RectF, Bitmap (size, pixels when
- * made here, the encoded bytes when decoded), BitmapFactory (PNG/JPEG/GIF sizes), ColorFilter,
- * PorterDuff. Nothing is rasterised: drawing is kept as a list of operations. */
+ * Paint, a Canvas that records what it is asked to draw, Rect/RectF, Bitmap (size, and pixels when
+ * made here), BitmapFactory (PNG/JPEG/GIF sizes), ColorFilter, PorterDuff. Nothing is rasterised:
+ * drawing is kept as a list of operations. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 
 namespace Android.Graphics
 {
@@ -62,17 +61,7 @@ namespace Android.Graphics
 
         public static Color Blue => new Color(unchecked((int)0xFF0000FF));
 
-        public static Color Gray => new Color(unchecked((int)0xFF808080));
-
-        public static Color DarkGray => new Color(unchecked((int)0xFFA9A9A9));
-
-        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
-
         public static Color DimGray => new Color(unchecked((int)0xFF696969));
-
-        public static Color Yellow => new Color(unchecked((int)0xFFFFFF00));
-
-        public static Color Orange => new Color(unchecked((int)0xFFFFA500));
 
         public static Color Argb(int alpha, int red, int green, int blue)
         {
@@ -83,14 +72,6 @@ namespace Android.Graphics
         {
             return new Color(red, green, blue, 255);
         }
-
-        public static int GetAlphaComponent(int argb) => (argb >> 24) & 0xFF;
-
-        public static int GetRedComponent(int argb) => (argb >> 16) & 0xFF;
-
-        public static int GetGreenComponent(int argb) => (argb >> 8) & 0xFF;
-
-        public static int GetBlueComponent(int argb) => argb & 0xFF;
 
         /// <summary>Accepts #RRGGBB and #AARRGGBB.</summary>
         public static Color Parse(string colorString)
@@ -208,7 +189,6 @@ namespace Android.Graphics
         {
             public static readonly Style Fill = new Style("FILL");
             public static readonly Style Stroke = new Style("STROKE");
-            public static readonly Style FillAndStroke = new Style("FILL_AND_STROKE");
 
             private readonly string _name;
 
@@ -224,7 +204,6 @@ namespace Android.Graphics
         {
             public static readonly Cap Butt = new Cap("BUTT");
             public static readonly Cap Round = new Cap("ROUND");
-            public static readonly Cap Square = new Cap("SQUARE");
 
             private readonly string _name;
 
@@ -352,14 +331,6 @@ namespace Android.Graphics
             Bottom = bottom;
         }
 
-        public void Inset(float dx, float dy)
-        {
-            Left += dx;
-            Top += dy;
-            Right -= dx;
-            Bottom -= dy;
-        }
-
         public float Width() => Right - Left;
 
         public float Height() => Bottom - Top;
@@ -373,31 +344,21 @@ namespace Android.Graphics
 
     public class Bitmap : Java.Lang.Object
     {
-        private Bitmap(int width, int height, Config config, byte[] encoded)
+        private Bitmap(int width, int height, int[] pixels)
         {
             Width = width;
             Height = height;
-            BitmapConfig = config;
-            EncodedBytes = encoded;
-            if (encoded == null)
-            {
-                Pixels = new int[Math.Max(0, width) * Math.Max(0, height)];
-            }
+            Pixels = pixels;
         }
 
         public int Width { get; }
 
         public int Height { get; }
 
-        public Config BitmapConfig { get; }
-
         public int ByteCount => Width * Height * 4;
 
         /// <summary>Stand-in only: ARGB pixels of a bitmap made here (null for a decoded one).</summary>
         public int[] Pixels { get; }
-
-        /// <summary>Stand-in only: the encoded image a decoded bitmap came from.</summary>
-        public byte[] EncodedBytes { get; }
 
         public static Bitmap CreateBitmap(int width, int height, Config config)
         {
@@ -406,80 +367,21 @@ namespace Android.Graphics
                 throw new ArgumentException("width and height must be > 0");
             }
 
-            return new Bitmap(width, height, config, null);
+            return new Bitmap(width, height, new int[width * height]);
         }
 
-        internal static Bitmap FromEncoded(int width, int height, byte[] encoded)
+        internal static Bitmap FromEncoded(int width, int height)
         {
-            return new Bitmap(width, height, Config.Argb8888, encoded);
-        }
-
-        public int GetPixel(int x, int y)
-        {
-            return Pixels == null ? 0 : Pixels[y * Width + x];
-        }
-
-        public void SetPixel(int x, int y, int color)
-        {
-            if (Pixels != null)
-            {
-                Pixels[y * Width + x] = color;
-            }
-        }
-
-        public void EraseColor(int color)
-        {
-            if (Pixels != null)
-            {
-                for (var i = 0; i < Pixels.Length; i++)
-                {
-                    Pixels[i] = color;
-                }
-            }
-        }
-
-        /// <summary>A decoded bitmap writes back the bytes it came from; one made here cannot be encoded.</summary>
-        public bool Compress(CompressFormat format, int quality, Stream stream)
-        {
-            if (EncodedBytes == null)
-            {
-                return false;
-            }
-
-            stream.Write(EncodedBytes, 0, EncodedBytes.Length);
-            return true;
-        }
-
-        public void Recycle()
-        {
-            Dispose();
+            return new Bitmap(width, height, null);
         }
 
         public sealed class Config
         {
             public static readonly Config Argb8888 = new Config("ARGB_8888");
-            public static readonly Config Rgb565 = new Config("RGB_565");
-            public static readonly Config Alpha8 = new Config("ALPHA_8");
 
             private readonly string _name;
 
             private Config(string name)
-            {
-                _name = name;
-            }
-
-            public override string ToString() => _name;
-        }
-
-        public sealed class CompressFormat
-        {
-            public static readonly CompressFormat Jpeg = new CompressFormat("JPEG");
-            public static readonly CompressFormat Png = new CompressFormat("PNG");
-            public static readonly CompressFormat Webp = new CompressFormat("WEBP");
-
-            private readonly string _name;
-
-            private CompressFormat(string name)
             {
                 _name = name;
             }
@@ -500,28 +402,7 @@ namespace Android.Graphics
 
             var bytes = new byte[length];
             Array.Copy(data, offset, bytes, 0, length);
-            return ReadSize(bytes, out var width, out var height) ? Bitmap.FromEncoded(width, height, bytes) : null;
-        }
-
-        public static Bitmap DecodeStream(Stream stream)
-        {
-            using (var memory = new MemoryStream())
-            {
-                stream.CopyTo(memory);
-                var bytes = memory.ToArray();
-                return DecodeByteArray(bytes, 0, bytes.Length);
-            }
-        }
-
-        public static Bitmap DecodeFile(string pathName)
-        {
-            if (!File.Exists(pathName))
-            {
-                return null;
-            }
-
-            var bytes = File.ReadAllBytes(pathName);
-            return DecodeByteArray(bytes, 0, bytes.Length);
+            return ReadSize(bytes, out var width, out var height) ? Bitmap.FromEncoded(width, height) : null;
         }
 
         private static bool ReadSize(byte[] b, out int width, out int height)
@@ -615,17 +496,6 @@ namespace Android.Graphics
             Operations.Add(FormattableString.Invariant($"rect {rect} {paint?.Color}"));
         }
 
-        public void DrawColor(Color color)
-        {
-            Operations.Add($"color {color}");
-            Bitmap?.EraseColor(color);
-        }
-
-        public void DrawText(string text, float x, float y, Paint paint)
-        {
-            Operations.Add(FormattableString.Invariant($"text '{text}' {x},{y} {paint?.Color}"));
-        }
-
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
         {
             Operations.Add(FormattableString.Invariant($"bitmap {bitmap?.Width}x{bitmap?.Height} {left},{top}"));
@@ -635,16 +505,6 @@ namespace Android.Graphics
         {
             Operations.Add("save");
             return Operations.Count;
-        }
-
-        public void Restore()
-        {
-            Operations.Add("restore");
-        }
-
-        public void Rotate(float degrees, float px, float py)
-        {
-            Operations.Add(FormattableString.Invariant($"rotate {degrees} {px},{py}"));
         }
     }
 }

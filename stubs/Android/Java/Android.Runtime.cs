@@ -38,8 +38,6 @@ namespace Android.Runtime
         public string Signature { get; }
 
         public string Connector { get; }
-
-        public bool DoNotGenerateAcw { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Field

@@ -31,17 +31,6 @@ namespace Java.IO
             return System.IO.File.Exists(AbsolutePath) || Directory.Exists(AbsolutePath);
         }
 
-        public bool Mkdirs()
-        {
-            if (Directory.Exists(AbsolutePath))
-            {
-                return false;
-            }
-
-            Directory.CreateDirectory(AbsolutePath);
-            return true;
-        }
-
         public bool Delete()
         {
             if (System.IO.File.Exists(AbsolutePath))

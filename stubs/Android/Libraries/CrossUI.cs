@@ -318,8 +318,6 @@ namespace CrossUI.Droid.Dialog.Elements
         {
         }
 
-        public IReadOnlyList<Section> Sections => _sections;
-
         public void Add(Section section)
         {
             if (section == null)
@@ -427,11 +425,6 @@ namespace CrossUI.Droid.Dialog
                 SetContentView(ListView);
                 ListView.Adapter = value == null ? null : new DialogAdapter(this, value);
             }
-        }
-
-        public void ReloadData()
-        {
-            (ListView?.Adapter as DialogAdapter)?.Reload();
         }
     }
 }

@@ -16,10 +16,6 @@ namespace HockeyApp.Android
         }
 
         public virtual string Description => null;
-
-        public virtual string UserID => null;
-
-        public virtual string Contact => null;
     }
 
     public static class CrashManager

@@ -141,9 +141,6 @@ namespace PRIROLOR.SSO.Droid
 
         public bool IsRunning { get; private set; }
 
-        /// <summary>Stand-in only: the angle the arc starts at now.</summary>
-        public float StartAngle => _startAngle;
-
         public override int Opacity => (int)Format.Translucent;
 
         public void Start()

@@ -18,13 +18,9 @@ namespace ZXing.Mobile
 
         public int DelayBetweenAnalyzingFrames { get; set; } = 150;
 
-        public int InitialDelayBeforeAnalyzingFrames { get; set; } = 300;
-
         public bool? TryHarder { get; set; }
 
         public bool? PureBarcode { get; set; }
-
-        public string CharacterSet { get; set; }
 
         public static MobileBarcodeScanningOptions Default => new MobileBarcodeScanningOptions();
     }
@@ -50,10 +46,6 @@ namespace ZXing.Mobile
         public View CustomOverlayView { get; set; }
 
         public bool UseCustomView { get; set; }
-
-        public string TopText { get; set; }
-
-        public string BottomText { get; set; }
 
         /// <summary>Stand-in only: true from resume until Shutdown or pause.</summary>
         public bool IsScanning { get; private set; }

@@ -25,12 +25,6 @@ namespace Android.Nfc
 
         public bool IsEnabled => true;
 
-        /// <summary>Null when the host says the device has no NFC.</summary>
-        public static NfcAdapter GetDefaultAdapter(Context context)
-        {
-            return context.PackageManager.HasSystemFeature(Android.Content.PM.PackageManager.FeatureNfc) ? new NfcAdapter() : null;
-        }
-
         /// <summary>Stand-in only: the intent the system delivers for a tag holding the given URI.</summary>
         public static Intent CreateNdefDiscoveredIntent(string uri)
         {
@@ -54,11 +48,6 @@ namespace Android.Nfc
         public byte[] GetId()
         {
             return (byte[])_id.Clone();
-        }
-
-        public string[] GetTechList()
-        {
-            return new[] { "android.nfc.tech.Ndef" };
         }
     }
 

@@ -8,8 +8,6 @@ namespace Android.Transitions
     {
         private readonly HashSet<int> _excludedTargetIds = new HashSet<int>();
 
-        public IReadOnlyCollection<int> ExcludedTargetIds => _excludedTargetIds;
-
         public long Duration { get; private set; } = -1;
 
         public Transition ExcludeTarget(int targetId, bool exclude)
@@ -23,12 +21,6 @@ namespace Android.Transitions
                 _excludedTargetIds.Remove(targetId);
             }
 
-            return this;
-        }
-
-        public Transition SetDuration(long duration)
-        {
-            Duration = duration;
             return this;
         }
     }
@@ -45,9 +37,5 @@ namespace Android.Transitions
         }
 
         public Android.Views.GravityFlags SlideEdge { get; set; } = Android.Views.GravityFlags.Bottom;
-    }
-
-    public class Fade : Transition
-    {
     }
 }

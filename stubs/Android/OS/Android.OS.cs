@@ -1,5 +1,5 @@
 /* Stand-in for Mono.Android's Android.OS (the host, not rebuilt): Bundle as a key/value store,
- * Build.VERSION.SdkInt from the host, Handler/Looper posting to the host's UI thread, IParcelable. */
+ * Build.VERSION.SdkInt from the host, Handler posting to the host's UI thread, IParcelable. */
 using System;
 using System.Collections.Generic;
 using Android.Host;
@@ -79,19 +79,6 @@ namespace Android.OS
             _values.Clear();
         }
 
-        public void PutAll(Bundle other)
-        {
-            if (other == null)
-            {
-                return;
-            }
-
-            foreach (var pair in other._values)
-            {
-                _values[pair.Key] = pair.Value;
-            }
-        }
-
         /// <summary>The raw value under a key, or null.</summary>
         public object Get(string key)
         {
@@ -103,72 +90,14 @@ namespace Android.OS
             _values[key] = value;
         }
 
-        public void PutString(string key, string value) => _values[key] = value;
-
-        public void PutInt(string key, int value) => _values[key] = value;
-
-        public void PutLong(string key, long value) => _values[key] = value;
-
-        public void PutBoolean(string key, bool value) => _values[key] = value;
-
-        public void PutDouble(string key, double value) => _values[key] = value;
-
-        public void PutFloat(string key, float value) => _values[key] = value;
-
-        public void PutStringArray(string key, string[] value) => _values[key] = value;
-
-        public void PutBundle(string key, Bundle value) => _values[key] = value;
-
-        public void PutParcelable(string key, IParcelable value) => _values[key] = value;
-
-        public void PutParcelableArray(string key, IParcelable[] value) => _values[key] = value;
-
         public string GetString(string key) => Get(key) as string;
 
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
-
-        public int GetInt(string key, int defaultValue = 0) => Get(key) is int v ? v : defaultValue;
-
-        public long GetLong(string key, long defaultValue = 0) => Get(key) is long v ? v : defaultValue;
-
-        public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool v ? v : defaultValue;
-
-        public double GetDouble(string key, double defaultValue = 0) => Get(key) is double v ? v : defaultValue;
-
-        public float GetFloat(string key, float defaultValue = 0) => Get(key) is float v ? v : defaultValue;
-
-        public string[] GetStringArray(string key) => Get(key) as string[];
-
-        public Bundle GetBundle(string key) => Get(key) as Bundle;
-
-        public IParcelable GetParcelable(string key) => Get(key) as IParcelable;
-
-        public IParcelable[] GetParcelableArray(string key) => Get(key) as IParcelable[];
-    }
-
-    public class Looper : Java.Lang.Object
-    {
-        private static readonly Looper Main = new Looper();
-
-        public static Looper MainLooper => Main;
-
-        public static Looper MyLooper()
-        {
-            return Main;
-        }
     }
 
     /// <summary>Posts run on the host's UI thread (AndroidHost.UiThread); delays are honoured with a timer.</summary>
     public class Handler : Java.Lang.Object
     {
-        public Handler()
-        {
-        }
-
-        public Handler(Looper looper)
-        {
-        }
-
         public bool Post(Action action)
         {
             AndroidHost.RunOnUiThread(action);

@@ -8,8 +8,6 @@ namespace Android.Util
 {
     public static class Log
     {
-        public static int Verbose(string tag, string message) => Write("V", tag, message);
-
         public static int Debug(string tag, string message) => Write("D", tag, message);
 
         public static int Info(string tag, string message) => Write("I", tag, message);
@@ -17,8 +15,6 @@ namespace Android.Util
         public static int Warn(string tag, string message) => Write("W", tag, message);
 
         public static int Error(string tag, string message) => Write("E", tag, message);
-
-        public static int Wtf(string tag, string message) => Write("F", tag, message);
 
         private static int Write(string priority, string tag, string message)
         {
@@ -80,10 +76,6 @@ namespace Android.Util
         public float Density { get; set; } = AndroidHost.Density;
 
         public float ScaledDensity { get; set; } = AndroidHost.Density;
-
-        public int WidthPixels { get; set; } = AndroidHost.ScreenWidthPixels;
-
-        public int HeightPixels { get; set; } = AndroidHost.ScreenHeightPixels;
 
         public int DensityDpi => (int)(Density * 160);
     }

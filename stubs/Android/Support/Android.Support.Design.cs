@@ -71,8 +71,6 @@ namespace Android.Support.Design.Widget
 
         public int ExpandedTitleColor { get; private set; }
 
-        public int CollapsedTitleTextColor { get; private set; }
-
         public int ExpandedTitleTextAppearance { get; private set; }
 
         public void SetTitle(string title)
@@ -83,11 +81,6 @@ namespace Android.Support.Design.Widget
         public void SetExpandedTitleColor(int color)
         {
             ExpandedTitleColor = color;
-        }
-
-        public void SetCollapsedTitleTextColor(int color)
-        {
-            CollapsedTitleTextColor = color;
         }
 
         public void SetExpandedTitleTextAppearance(int resId)
@@ -150,13 +143,6 @@ namespace Android.Support.Design.Widget
             return this;
         }
 
-        /// <summary>Stand-in only: a tap on the action, which also dismisses.</summary>
-        public void PerformAction()
-        {
-            _action?.Invoke(View);
-            Dismiss();
-        }
-
         public void Show()
         {
             IsShown = true;
@@ -193,8 +179,6 @@ namespace Android.Support.Design.Widget
         }
 
         public string Error { get; set; }
-
-        public bool ErrorEnabled { get; set; }
 
         public string Hint { get; set; }
 

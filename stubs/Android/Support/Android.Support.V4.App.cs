@@ -117,8 +117,6 @@ namespace Android.Support.V4.App
 
         public View View { get; internal set; }
 
-        public Bundle Arguments { get; set; }
-
         public string Tag { get; internal set; }
 
         /// <summary>The container's id, or the id of the fragment element it was inflated from.</summary>
@@ -128,22 +126,11 @@ namespace Android.Support.V4.App
 
         public bool IsAdded => FragmentManager != null && State > FragmentState.Initializing;
 
-        public bool IsResumed => State == FragmentState.Resumed;
-
         public bool IsVisible => IsAdded && View != null && View.IsShown;
 
         public bool IsRemoving { get; internal set; }
 
-        public bool RetainInstance { get; set; }
-
-        public bool HasOptionsMenu { get; private set; }
-
         public Android.Content.Res.Resources Resources => Activity?.Resources;
-
-        public void SetHasOptionsMenu(bool hasMenu)
-        {
-            HasOptionsMenu = hasMenu;
-        }
 
         public string GetString(int resId)
         {
@@ -312,11 +299,6 @@ namespace Android.Support.V4.App
             DismissInternal();
         }
 
-        public virtual void DismissAllowingStateLoss()
-        {
-            DismissInternal();
-        }
-
         private void DismissInternal()
         {
             if (_dismissed)
@@ -433,11 +415,6 @@ namespace Android.Support.V4.App
         public FragmentTransaction BeginTransaction()
         {
             return new FragmentTransaction(this);
-        }
-
-        public bool ExecutePendingTransactions()
-        {
-            return false;
         }
 
         public Fragment FindFragmentById(int id)
@@ -672,8 +649,6 @@ namespace Android.Support.V4.App
 
         public int Transition { get; private set; }
 
-        public string BackStackName { get; private set; }
-
         public FragmentTransaction Add(Fragment fragment, string tag)
         {
             _ops.Add(new Op { Kind = OpKind.Add, Fragment = fragment, Tag = tag });
@@ -714,12 +689,6 @@ namespace Android.Support.V4.App
             return this;
         }
 
-        public FragmentTransaction AddToBackStack(string name)
-        {
-            BackStackName = name;
-            return this;
-        }
-
         public int Commit()
         {
             if (_committed)
@@ -730,16 +699,6 @@ namespace Android.Support.V4.App
             _committed = true;
             _manager.Execute(_ops);
             return 0;
-        }
-
-        public int CommitAllowingStateLoss()
-        {
-            return Commit();
-        }
-
-        public void CommitNow()
-        {
-            Commit();
         }
     }
 

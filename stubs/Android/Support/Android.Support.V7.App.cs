@@ -66,8 +66,6 @@ namespace Android.Support.V7.App
 
         public bool HomeButtonEnabled { get; private set; }
 
-        public bool DisplayShowTitleEnabled { get; private set; } = true;
-
         public Drawable BackgroundDrawable { get; private set; }
 
         public void SetTitle(int resId)
@@ -83,11 +81,6 @@ namespace Android.Support.V7.App
         public void SetHomeButtonEnabled(bool enabled)
         {
             HomeButtonEnabled = enabled;
-        }
-
-        public void SetDisplayShowTitleEnabled(bool showTitle)
-        {
-            DisplayShowTitleEnabled = showTitle;
         }
 
         public void SetBackgroundDrawable(Drawable d)

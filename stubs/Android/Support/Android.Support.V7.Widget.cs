@@ -46,8 +46,6 @@ namespace Android.Support.V7.Widget
 
         public string Subtitle { get; set; }
 
-        public Drawable NavigationIcon { get; set; }
-
         /// <summary>Stand-in only: a tap on the navigation (up) button.</summary>
         public void PerformNavigationClick()
         {
@@ -155,20 +153,7 @@ namespace Android.Support.V7.Widget
         {
         }
 
-        public LayoutManager GetLayoutManager() => CurrentLayoutManager;
-
-        /// <summary>Stand-in only: the layout manager set.</summary>
-        public LayoutManager CurrentLayoutManager { get; private set; }
-
-        /// <summary>Stand-in only: the bound row holders, in position order.</summary>
-        public IReadOnlyList<ViewHolder> ViewHolders => _holders.ToList();
-
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
-
-        public void SetLayoutManager(LayoutManager layout)
-        {
-            CurrentLayoutManager = layout;
-        }
 
         public Adapter GetAdapter() => _adapter;
 
@@ -186,10 +171,6 @@ namespace Android.Support.V7.Widget
             }
 
             Populate();
-        }
-
-        public void SetHasFixedSize(bool hasFixedSize)
-        {
         }
 
         private void OnAdapterChanged(object sender, EventArgs e)
@@ -241,10 +222,6 @@ namespace Android.Support.V7.Widget
             public View ItemView { get; }
 
             public int AdapterPosition { get; internal set; } = -1;
-
-            public int LayoutPosition => AdapterPosition;
-
-            public int ItemViewType { get; internal set; }
         }
 
         public abstract class Adapter : Java.Lang.Object
@@ -277,20 +254,6 @@ namespace Android.Support.V7.Widget
             }
 
             public void NotifyDataSetChanged() => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemChanged(int position) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemInserted(int position) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemRemoved(int position) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed?.Invoke(this, EventArgs.Empty);
-
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -15,20 +15,6 @@ namespace Android.Text
         ModeCompact = 63
     }
 
-    [Flags]
-    public enum InputTypes
-    {
-        Null = 0,
-        ClassText = 1,
-        ClassNumber = 2,
-        ClassPhone = 3,
-        TextVariationEmailAddress = 0x20,
-        TextVariationPassword = 0x80,
-        TextVariationVisiblePassword = 0x90,
-        TextFlagNoSuggestions = 0x80000,
-        NumberFlagDecimal = 0x2000
-    }
-
     public interface ISpanned : Java.Lang.ICharSequence
     {
         /// <summary>The span objects attached (stand-in: all of them, whatever the range or type asked).</summary>
@@ -210,10 +196,5 @@ namespace Java.Lang
         }
 
         public System.Type Type { get; }
-
-        public static Class FromType(System.Type type)
-        {
-            return new Class(type);
-        }
     }
 }

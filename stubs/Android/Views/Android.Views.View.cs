@@ -1,5 +1,5 @@
 /* Stand-in for Mono.Android's Android.Views View and ViewGroup (the host, not rebuilt): a view tree
- * that keeps what callers read back (id, visibility, enabled, clickable, tag and keyed tags,
+ * that keeps what callers read back (id, visibility, enabled, clickable, tag,
  * background, layout parameters, children, size) and raises the C# events Xamarin exposes (Click,
  * LongClick, FocusChange). Measuring and layout are kept simple: sizes come from the specs. */
 using System;
@@ -31,8 +31,6 @@ namespace Android.Views
     public class View : Java.Lang.Object, Drawable.ICallback
     {
         public const int NoId = -1;
-
-        private readonly Dictionary<int, Java.Lang.Object> _keyedTags = new Dictionary<int, Java.Lang.Object>();
         private readonly Dictionary<Java.Lang.IRunnable, System.Threading.CancellationTokenSource> _scheduled =
             new Dictionary<Java.Lang.IRunnable, System.Threading.CancellationTokenSource>();
         private ViewStates _visibility = ViewStates.Visible;
@@ -40,7 +38,6 @@ namespace Android.Views
         private Drawable _background;
         private int _width;
         private int _height;
-        private IOnClickListener _clickListener;
 
         public View(Context context)
         {
@@ -61,11 +58,6 @@ namespace Android.Views
         protected View(IntPtr javaReference, JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
-        }
-
-        public interface IOnClickListener : IJavaObject
-        {
-            void OnClick(View v);
         }
 
         public event EventHandler Click;
@@ -114,19 +106,13 @@ namespace Android.Views
 
         public bool Clickable { get; set; }
 
-        public bool LongClickable { get; set; }
-
         public bool Focusable { get; set; }
 
         public bool Selected { get; set; }
 
-        public bool Activated { get; set; }
-
         public bool NestedScrollingEnabled { get; set; }
 
         public float Alpha { get; set; } = 1f;
-
-        public string ContentDescription { get; set; }
 
         public bool IsFocused { get; private set; }
 
@@ -162,11 +148,6 @@ namespace Android.Views
             Background = new ColorDrawable(color);
         }
 
-        public void SetBackgroundResource(int resId)
-        {
-            Background = Context?.Resources.GetDrawable(resId);
-        }
-
         public int Width => _width;
 
         public int Height => _height;
@@ -175,40 +156,8 @@ namespace Android.Views
 
         public int MeasuredHeight { get; private set; }
 
-        public int PaddingLeft { get; private set; }
-
-        public int PaddingTop { get; private set; }
-
-        public int PaddingRight { get; private set; }
-
-        public int PaddingBottom { get; private set; }
-
         /// <summary>Stand-in only: how many times the view was asked to redraw.</summary>
         public int InvalidationCount { get; private set; }
-
-        public void SetPadding(int left, int top, int right, int bottom)
-        {
-            PaddingLeft = left;
-            PaddingTop = top;
-            PaddingRight = right;
-            PaddingBottom = bottom;
-        }
-
-        public Java.Lang.Object GetTag(int key)
-        {
-            return _keyedTags.TryGetValue(key, out var value) ? value : null;
-        }
-
-        public void SetTag(int key, Java.Lang.Object tag)
-        {
-            _keyedTags[key] = tag;
-        }
-
-        public void SetOnClickListener(IOnClickListener listener)
-        {
-            _clickListener = listener;
-            Clickable = true;
-        }
 
         public View FindViewById(int id)
         {
@@ -219,11 +168,6 @@ namespace Android.Views
             where T : View
         {
             return FindViewTraversal(id) as T;
-        }
-
-        public View FindViewWithTag(Java.Lang.Object tag)
-        {
-            return Traverse().FirstOrDefault(v => Equals(v.Tag, tag));
         }
 
         /// <summary>Stand-in only: this view and all its descendants, depth first.</summary>
@@ -237,7 +181,7 @@ namespace Android.Views
             return id == Id ? this : null;
         }
 
-        /// <summary>Raises Click (and the click listener). False when the view is disabled or has no handler.</summary>
+        /// <summary>Raises Click. False when the view is disabled or has no handler.</summary>
         public virtual bool PerformClick()
         {
             if (!Enabled)
@@ -245,21 +189,14 @@ namespace Android.Views
                 return false;
             }
 
-            var handled = false;
-            if (_clickListener != null)
-            {
-                _clickListener.OnClick(this);
-                handled = true;
-            }
-
             var click = Click;
-            if (click != null)
+            if (click == null)
             {
-                click(this, EventArgs.Empty);
-                handled = true;
+                return false;
             }
 
-            return handled;
+            click(this, EventArgs.Empty);
+            return true;
         }
 
         public virtual bool PerformLongClick()
@@ -305,11 +242,6 @@ namespace Android.Views
             InvalidationCount++;
         }
 
-        public void PostInvalidate()
-        {
-            Post(Invalidate);
-        }
-
         public bool Post(Action action)
         {
             AndroidHost.RunOnUiThread(action);
@@ -319,10 +251,6 @@ namespace Android.Views
         public bool PostDelayed(Action action, long delayMillis)
         {
             return new Android.OS.Handler().PostDelayed(action, delayMillis);
-        }
-
-        public void RequestLayout()
-        {
         }
 
         // ---- measuring, layout, drawing ----
@@ -562,11 +490,6 @@ namespace Android.Views
             return index >= 0 && index < _children.Count ? _children[index] : null;
         }
 
-        public int IndexOfChild(View child)
-        {
-            return _children.IndexOf(child);
-        }
-
         public void AddView(View child)
         {
             AddView(child, -1, child?.LayoutParameters);
@@ -630,11 +553,6 @@ namespace Android.Views
             }
 
             Detach(child);
-        }
-
-        public void RemoveViewAt(int index)
-        {
-            RemoveView(GetChildAt(index));
         }
 
         public virtual void RemoveAllViews()
@@ -783,22 +701,6 @@ namespace Android.Views
                 : base(source)
             {
             }
-
-            public int LeftMargin { get; set; }
-
-            public int TopMargin { get; set; }
-
-            public int RightMargin { get; set; }
-
-            public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
-            }
         }
 
         public class ChildViewAddedEventArgs : EventArgs
@@ -836,11 +738,6 @@ namespace Android.OS
         private static readonly System.Diagnostics.Stopwatch Clock = System.Diagnostics.Stopwatch.StartNew();
 
         public static long UptimeMillis()
-        {
-            return Clock.ElapsedMilliseconds;
-        }
-
-        public static long ElapsedRealtime()
         {
             return Clock.ElapsedMilliseconds;
         }

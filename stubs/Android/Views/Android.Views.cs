@@ -29,11 +29,6 @@ namespace Android.Views
         }
 
         public int ThemeResId { get; private set; }
-
-        public virtual void SetTheme(int resId)
-        {
-            ThemeResId = resId;
-        }
     }
 
     [Flags]
@@ -146,11 +141,6 @@ namespace Android.Views
             return new LayoutInflater(context);
         }
 
-        public virtual LayoutInflater CloneInContext(Context newContext)
-        {
-            return new LayoutInflater(newContext);
-        }
-
         public View Inflate(int resource, ViewGroup root)
         {
             return Inflate(resource, root, root != null);
@@ -236,11 +226,7 @@ namespace Android.Views
 
         public WindowManagerFlags Flags { get; set; }
 
-        public SoftInput SoftInputMode { get; set; }
-
         public GravityFlags Gravity { get; set; }
-
-        public float DimAmount { get; set; }
     }
 
     /// <summary>
@@ -270,33 +256,20 @@ namespace Android.Views
 
         public Color StatusBarColor { get; private set; }
 
-        public Color NavigationBarColor { get; private set; }
-
         public Android.Transitions.Transition EnterTransition { get; set; }
 
         public Android.Transitions.Transition ReturnTransition { get; set; }
-
-        public Android.Transitions.Transition ExitTransition { get; set; }
-
-        public Android.Transitions.Transition ReenterTransition { get; set; }
 
         public Drawable BackgroundDrawable { get; private set; }
 
         /// <summary>The window's root view: the activity's or dialog's content.</summary>
         public View DecorView { get; set; }
 
-        public WindowFeatures[] RequestedFeatures => _features.ToArray();
-
         private readonly System.Collections.Generic.List<WindowFeatures> _features = new System.Collections.Generic.List<WindowFeatures>();
 
         public void AddFlags(WindowManagerFlags flags)
         {
             _attributes.Flags |= flags;
-        }
-
-        public void ClearFlags(WindowManagerFlags flags)
-        {
-            _attributes.Flags &= ~flags;
         }
 
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
@@ -307,22 +280,6 @@ namespace Android.Views
         public void SetStatusBarColor(Color color)
         {
             StatusBarColor = color;
-        }
-
-        public void SetNavigationBarColor(Color color)
-        {
-            NavigationBarColor = color;
-        }
-
-        public void SetSoftInputMode(SoftInput mode)
-        {
-            _attributes.SoftInputMode = mode;
-        }
-
-        public void SetLayout(int width, int height)
-        {
-            _attributes.Width = width;
-            _attributes.Height = height;
         }
 
         public void SetBackgroundDrawable(Drawable drawable)
@@ -338,11 +295,6 @@ namespace Android.Views
             }
 
             return true;
-        }
-
-        public bool HasFeature(WindowFeatures featureId)
-        {
-            return _features.Contains(featureId);
         }
     }
 

@@ -68,17 +68,9 @@ namespace Android.Widget
 
         public Color CurrentTextColor { get; private set; } = Color.Black;
 
-        public float TextSize { get; set; } = 14f;
-
         public GravityFlags Gravity { get; set; }
 
-        public InputTypes InputType { get; set; }
-
-        public ImeAction ImeOptions { get; set; }
-
         public IMovementMethod MovementMethod { get; set; }
-
-        public ITransformationMethod TransformationMethod { get; set; }
 
         public void SetText(string text)
         {
@@ -98,16 +90,6 @@ namespace Android.Widget
         public void SetTextColor(Color color)
         {
             CurrentTextColor = color;
-        }
-
-        public void SetTextSize(ComplexUnitType unit, float size)
-        {
-            TextSize = size;
-        }
-
-        public void SetError(string error, Drawable icon)
-        {
-            Error = error;
         }
 
         /// <summary>Raises EditorAction as the keyboard's action key does; true when a handler marked it handled.</summary>
@@ -372,18 +354,6 @@ namespace Android.Widget
         {
         }
 
-        public enum ScaleType
-        {
-            Matrix,
-            FitXy,
-            FitStart,
-            FitCenter,
-            FitEnd,
-            Center,
-            CenterCrop,
-            CenterInside
-        }
-
         public Drawable Drawable { get; private set; }
 
         /// <summary>Stand-in only: the drawable resource shown (0 when none or when a bitmap is shown).</summary>
@@ -391,8 +361,6 @@ namespace Android.Widget
 
         /// <summary>Stand-in only: the bitmap shown, if any.</summary>
         public Bitmap ImageBitmap { get; private set; }
-
-        public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
 
         public ColorFilter ColorFilter { get; private set; }
 
@@ -410,19 +378,6 @@ namespace Android.Widget
             ImageResourceId = resId;
             Drawable = resId == 0 ? null : Context?.Resources.GetDrawable(resId);
             Invalidate();
-        }
-
-        public virtual void SetImageDrawable(Drawable drawable)
-        {
-            ImageBitmap = (drawable as BitmapDrawable)?.Bitmap;
-            ImageResourceId = (drawable as BitmapDrawable)?.ResourceId ?? 0;
-            Drawable = drawable;
-            Invalidate();
-        }
-
-        public void SetScaleType(ScaleType scaleType)
-        {
-            ImageScaleType = scaleType;
         }
 
         public void SetColorFilter(Color color)
@@ -589,8 +544,6 @@ namespace Android.Widget
             {
             }
 
-            public IReadOnlyDictionary<LayoutRules, int> Rules => _rules;
-
             public void AddRule(LayoutRules verb)
             {
                 _rules[verb] = -1;
@@ -703,8 +656,6 @@ namespace Android.Widget
             return 0;
         }
 
-        public virtual int ViewTypeCount => 1;
-
         public void RegisterDataSetObserver(DataSetObserver observer)
         {
             if (observer != null && !_observers.Contains(observer))
@@ -723,14 +674,6 @@ namespace Android.Widget
             foreach (var observer in _observers.ToArray())
             {
                 observer.OnChanged();
-            }
-        }
-
-        public virtual void NotifyDataSetInvalidated()
-        {
-            foreach (var observer in _observers.ToArray())
-            {
-                observer.OnInvalidated();
             }
         }
     }
