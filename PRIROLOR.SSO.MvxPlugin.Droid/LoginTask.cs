@@ -102,8 +102,7 @@ namespace PRIROLOR.SSO.MvxPlugin.Droid
                     {
                         // A missing code falls back to Other; the int is cast to CancelReason as
                         // is, and the message may be null.
-                        int codeInt = result.Data.GetIntExtra("bk_logon_cancel_code", (int)CancelReason.Other);
-                        CancelReason cancelReason = (CancelReason)codeInt;
+                        var cancelReason = (CancelReason)result.Data.GetIntExtra("bk_logon_cancel_code", (int)CancelReason.Other);
                         string message = result.Data.GetStringExtra("bk_logon_cancel_message");
                         Cancelled(cancelReason, message);
                     }

@@ -30,7 +30,7 @@ namespace PRIROLOR.SSO.MvxPlugin
             CallbackUrl = callbackUrl;
         }
 
-        public string Title { get; set; } = null;
+        public string Title { get; set; }
         public MvxColor BackgroundColor { get; set; } = MvxColors.White;
     }
 }

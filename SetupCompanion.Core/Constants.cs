@@ -5,7 +5,7 @@ namespace SetupCompanion.Core
 {
     public class HostDefinition
     {
-        public string BaseUrl { get; set; }
+        public string ApiHost { get; set; }
         public string LoginUrl { get; set; }
         public string LogoutUrl { get; set; }
         public string CallbackUrl { get; set; }
@@ -30,7 +30,7 @@ namespace SetupCompanion.Core
         {
             return new HostDefinition
             {
-                BaseUrl = apiHost,
+                ApiHost = apiHost,
                 LoginUrl = $"https://{loginHost}/sso/login",
                 LogoutUrl = $"https://{loginHost}/sso/logout",
                 CallbackUrl = $"https://{loginHost}/sso/callback"

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using MvvmCross.Platform.Converters;
-using Plugin.BLE.Abstractions.Contracts;
 
 namespace SetupCompanion.Core.Converters
 {

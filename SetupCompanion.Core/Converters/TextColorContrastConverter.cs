@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using MvvmCross.Platform.UI;
 using MvvmCross.Plugins.Color;

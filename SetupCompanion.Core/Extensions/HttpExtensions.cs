@@ -9,7 +9,7 @@ namespace SetupCompanion.Core.Extensions
         public static Dictionary<string, string> ParseQueryString(this Uri uri)
         {
             var queryString = uri.Query.Substring(uri.Query.IndexOf('?') + 1);
-            var parts = queryString.Split('&').Select(o => o.Split(new[] {'='}, 2)).Where(items => items.Count() == 2);
+            var parts = queryString.Split('&').Select(part => part.Split(new[] {'='}, 2)).Where(items => items.Length == 2);
 
             var keys = parts.Select(pair => Uri.UnescapeDataString(pair[0]));
             var values = parts.Select(pair => Uri.UnescapeDataString(pair[1]));

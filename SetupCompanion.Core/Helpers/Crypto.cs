@@ -29,7 +29,7 @@ namespace SetupCompanion.Core.Helpers
             if (cryptKey == null)
                 throw new ArgumentNullException(nameof(cryptKey));
 
-            if (cryptKey.Length < provider.BlockLength || cryptKey.Length > provider.BlockLength)
+            if (cryptKey.Length != provider.BlockLength)
                 throw new ArgumentOutOfRangeException(nameof(cryptKey),
                     $"key should be of size {provider.BlockLength}");
 
@@ -52,12 +52,12 @@ namespace SetupCompanion.Core.Helpers
             return WinRTCrypto.CryptographicEngine.Decrypt(sharedKey, data, iv);
         }
 
-        private static IMacAlgorithmProvider HashProvider =>
+        private static IMacAlgorithmProvider MacProvider =>
             WinRTCrypto.MacAlgorithmProvider.OpenAlgorithm(MacAlgorithm.HmacMd5);
 
         private static byte[] Hmac(byte[] data, byte[] hmacKey)
         {
-            var hash = HashProvider.CreateHash(hmacKey);
+            var hash = MacProvider.CreateHash(hmacKey);
             hash.Append(data);
 
             return hash.GetValueAndReset();
@@ -101,9 +101,9 @@ namespace SetupCompanion.Core.Helpers
             if (data.Length % 16 != 0)
                 throw new InvalidDataException("Data is not a multiple of 16");
 
-            var checkhash = Hmac(hashpart, hmacKey);
+            var computedHash = Hmac(hashpart, hmacKey);
 
-            if (!StructuralComparisons.StructuralEqualityComparer.Equals(checkhash, hash))
+            if (!StructuralComparisons.StructuralEqualityComparer.Equals(computedHash, hash))
                 throw new InvalidDataException("Hash of message does not match");
 
             return DecryptAes(data, cryptKey, iv);
@@ -129,9 +129,7 @@ namespace SetupCompanion.Core.Helpers
             var hashpart = BitConverter.GetBytes(UnixTimeNow()).Concat(iv).Concat(encrypted).ToArray();
             var hash = Hmac(hashpart, hmacKey);
 
-            var rv = hash.Concat(hashpart).ToArray();
-
-            return rv;
+            return hash.Concat(hashpart).ToArray();
         }
 
         public static string GetString(byte[] bytes)

@@ -341,7 +341,7 @@ namespace SetupCompanion.Core.Models
         private static string GetIpError(string ip)
         {
             if (string.IsNullOrEmpty(ip)) return AppStrings.WifiIpEmpty;
-            if (!ValidateIPv4KindOf(ip)) return AppStrings.WifiIpInvalid;
+            if (!IsValidIPv4(ip)) return AppStrings.WifiIpInvalid;
 
             return null;
         }
@@ -360,7 +360,7 @@ namespace SetupCompanion.Core.Models
                 var validValuesCount = 0;
 
                 foreach (var value in values)
-                    if (ValidateIPv4KindOf(value))
+                    if (IsValidIPv4(value))
                         validValuesCount++;
 
                 StaticNameserversError = validValuesCount == values.Length ? null : AppStrings.WifiNameserversError;
@@ -368,7 +368,7 @@ namespace SetupCompanion.Core.Models
                 return;
             }
 
-            if (!ValidateIPv4KindOf(StaticNameservers))
+            if (!IsValidIPv4(StaticNameservers))
             {
                 StaticNameserversError = AppStrings.WifiNameserversError;
                 return;
@@ -377,7 +377,7 @@ namespace SetupCompanion.Core.Models
             StaticNameserversError = null;
         }
 
-        private static bool ValidateIPv4KindOf(string ip)
+        private static bool IsValidIPv4(string ip)
         {
             var ipV4Check = new Regex(
                 "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");

@@ -27,7 +27,7 @@ namespace SetupCompanion.Core.Services
 
 
 
-        private Policy Policy { get; }
+        private Policy RetryPolicy { get; }
 
         public ResourceUseV1 Resource
         {
@@ -45,7 +45,7 @@ namespace SetupCompanion.Core.Services
         public NmtSetupClientService(IMvxMessenger messenger, IDeviceInfo deviceInfo, ISettings settings, IAppVersion appVersion)
             : base(messenger, deviceInfo, settings, appVersion)
         {
-            Policy = Polly.Policy.Handle<ApiException>(ex => ex.StatusCode != HttpStatusCode.Unauthorized)
+            RetryPolicy = Policy.Handle<ApiException>(ex => ex.StatusCode != HttpStatusCode.Unauthorized)
                 .WaitAndRetryAsync(
                     5,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(1.25, retryAttempt)),
@@ -61,8 +61,8 @@ namespace SetupCompanion.Core.Services
         private string GetBaseUrl()
         {
             var hostDefinition = GetHostDefinition();
-            var baseUrl = $"https://{hostDefinition.BaseUrl}{"/nmtsetup/api"}";
-            MvvmCross.Platform.Mvx.TaggedTrace("NmtSetupClientService", $"baseUrl: {{0}}", baseUrl);
+            var baseUrl = $"https://{hostDefinition.ApiHost}/nmtsetup/api";
+            MvvmCross.Platform.Mvx.TaggedTrace("NmtSetupClientService", "baseUrl: {0}", baseUrl);
             return baseUrl;
         }
 
@@ -87,7 +87,7 @@ namespace SetupCompanion.Core.Services
         {
             var initialTicks = DateTime.UtcNow.Ticks;
             var service = GetRestService();
-            var result = await Policy.ExecuteAsync(async () => await service.GetUser(token).ConfigureAwait(false)).ConfigureAwait(false);
+            var result = await RetryPolicy.ExecuteAsync(async () => await service.GetUser(token).ConfigureAwait(false)).ConfigureAwait(false);
 
             var endTicks = DateTime.UtcNow.Ticks;
             MetricsManager.TrackEvent("GotUserInfo", new Dictionary<string, string>() { ["UserId"] = result.Id.ToString(), ["Email"] = result.Email },
@@ -110,7 +110,7 @@ namespace SetupCompanion.Core.Services
         public async Task<ResourceUseV1> GetResource(string serial)
         {
             if (string.IsNullOrEmpty(serial)) throw new ArgumentNullException(nameof(serial));
-            if (!string.IsNullOrEmpty(serial) && serial.StartsWith("oblavel-serial", StringComparison.Ordinal))
+            if (serial.StartsWith("oblavel-serial", StringComparison.Ordinal))
             {
                 serial = GetSerialFromUrl(serial);
             }
@@ -119,7 +119,7 @@ namespace SetupCompanion.Core.Services
 
             Serial = serial;
             var service = GetRestService();
-            var result = await Policy.ExecuteAsync(() => service.GetResource(Serial)).ConfigureAwait(false);
+            var result = await RetryPolicy.ExecuteAsync(() => service.GetResource(Serial)).ConfigureAwait(false);
             Resource = result;
             var endTicks = DateTime.UtcNow.Ticks;
             MetricsManager.TrackEvent("GetResource", new Dictionary<string, string>() { ["ResourceId"] = Resource.Id.ToString(), ["Serial"] = Serial },
@@ -139,7 +139,7 @@ namespace SetupCompanion.Core.Services
             var initialTicks = DateTime.UtcNow.Ticks;
 
             var service = GetRestService();
-            await Policy.ExecuteAsync(() => service.UpdateLocationDetails(locationId, location)).ConfigureAwait(false);
+            await RetryPolicy.ExecuteAsync(() => service.UpdateLocationDetails(locationId, location)).ConfigureAwait(false);
             var endTicks = DateTime.UtcNow.Ticks;
             MetricsManager.TrackEvent("UpdateLocation", new Dictionary<string, string>() { ["LocationId"] = locationId.ToString() },
                 new Dictionary<string, double>() { ["TicksElapsed"] = endTicks - initialTicks });
@@ -158,7 +158,7 @@ namespace SetupCompanion.Core.Services
             var initialTicks = DateTime.UtcNow.Ticks;
             var service = GetRestService();
 
-            await Policy.ExecuteAsync(() => service.UpdateLocationPicture(locationId, imageBytes)).ConfigureAwait(false);
+            await RetryPolicy.ExecuteAsync(() => service.UpdateLocationPicture(locationId, imageBytes)).ConfigureAwait(false);
 
             var endTicks = DateTime.UtcNow.Ticks;
             MetricsManager.TrackEvent("UpdateLocationPicture", new Dictionary<string, string>() { ["LocationId"] = locationId.ToString() },
@@ -182,7 +182,7 @@ namespace SetupCompanion.Core.Services
         public async Task<byte[]> DownloadPictureFromUrlAsync(string url)
         {
             if (string.IsNullOrEmpty(url)) throw new ArgumentNullException(nameof(url));
-            return await Policy.ExecuteAsync(() => InternalDownloadPictureFromUrlAsync(url)).ConfigureAwait(false);
+            return await RetryPolicy.ExecuteAsync(() => InternalDownloadPictureFromUrlAsync(url)).ConfigureAwait(false);
         }
     }
 }

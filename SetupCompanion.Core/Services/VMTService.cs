@@ -69,7 +69,7 @@ namespace SetupCompanion.Core.Services
         private CancellationTokenSource _pollingSource;
         private readonly ConcurrentQueue<IDevice> _deviceQueue = new ConcurrentQueue<IDevice>();
         private readonly ConcurrentQueue<Func<Task>> _taskQueue = new ConcurrentQueue<Func<Task>>();
-        private int _lastSecond;
+        private int _secondsSinceLastPoll;
 
         public IAdapter Adapter { get; }
 
@@ -580,7 +580,7 @@ namespace SetupCompanion.Core.Services
 
                 if (data == null)
                 {
-                    Mvx.TaggedWarning(TAG, $"Characteristic returned NULL data");
+                    Mvx.TaggedWarning(TAG, "Characteristic returned NULL data");
                     result.Ok = false;
                     return result;
                 }
@@ -607,12 +607,12 @@ namespace SetupCompanion.Core.Services
 
                 Mvx.TaggedTrace($"{TAG}:ReadCharacteristic", $"Read: {returnValue}");
 
-                result.Value = (T)returnValue;
+                result.Value = returnValue;
                 result.Ok = true;
             }
             catch (Exception)
             {
-                Mvx.TaggedError(TAG, $"Failed to read Characteristic");
+                Mvx.TaggedError(TAG, "Failed to read Characteristic");
                 result.Ok = false;
             }
 
@@ -640,10 +640,9 @@ namespace SetupCompanion.Core.Services
                 var service = await ConnectedDevice.BleDevice.GetServiceAsync(serviceId);
 
                 var enabled = keyValues.FirstOrDefault().Value;
-                var results = new List<bool>();
                 foreach (var kv in keyValues)
                 {
-                    results.Add(await WriteCharacteristic(kv.Value, service, kv.Key).ConfigureAwait(false));
+                    await WriteCharacteristic(kv.Value, service, kv.Key).ConfigureAwait(false);
                 }
                 
                 var endTicks = DateTime.UtcNow.Ticks;
@@ -697,15 +696,14 @@ namespace SetupCompanion.Core.Services
             EnqueueTask(ControlService, new Dictionary<Guid, bool> { { BlinkFrontPanelCharacteristic, true } }, "BlinkLeds");
         }
 
-        private void EnqueueTask(Guid service, Dictionary<Guid, bool> keyValues, string name)
+        private void EnqueueTask(Guid serviceId, Dictionary<Guid, bool> keyValues, string name)
         {
             if (!IsConnected || ConnectedDevice?.BleDevice == null)
             {
                 return;
             }
 
-            Func<Task> action = () => EnableCharacteristics(service, keyValues, name);
-            _taskQueue.Enqueue(action);
+            _taskQueue.Enqueue(() => EnableCharacteristics(serviceId, keyValues, name));
         }
 
         private async Task WriteDeviceInfo(VMTDeviceViewModel device)
@@ -967,14 +965,14 @@ namespace SetupCompanion.Core.Services
                     }
 
                     await Task.Delay(TimeSpan.FromSeconds(1), token).ConfigureAwait(false);
-                    _lastSecond++;
+                    _secondsSinceLastPoll++;
 
-                    if (_lastSecond < 10)
+                    if (_secondsSinceLastPoll < 10)
                     {
                         continue;
                     }
 
-                    _lastSecond = 0;
+                    _secondsSinceLastPoll = 0;
 
                     IsPolling = true;
                     await ReadPolledCharacteristics(ConnectedDevice).ConfigureAwait(false);
@@ -1030,7 +1028,7 @@ namespace SetupCompanion.Core.Services
 
             while (!_taskQueue.IsEmpty)
             {
-                _taskQueue.TryDequeue(out var task);
+                _taskQueue.TryDequeue(out _);
             }
 
             _pollingSource?.Cancel(true);

@@ -13,7 +13,7 @@ namespace SetupCompanion.Tests
     public class ApiClientTests
     {
         [Fact]
-        public async Task J4_CommittedRefitStubSendsTheRoutesOfINmtSetupApi()
+        public async Task CommittedRefitStubSendsTheRoutesOfINmtSetupApi()
         {
             CoreHost.Start();
             var handler = new Responder();

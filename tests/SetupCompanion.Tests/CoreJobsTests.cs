@@ -24,7 +24,7 @@ namespace SetupCompanion.Tests
         private static readonly string BluetoothKey = Convert.ToBase64String(Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
 
         [Fact]
-        public void J15_CryptoRoundTripsAndRefusesTamperedMessages()
+        public void CryptoRoundTripsAndRefusesTamperedMessages()
         {
             var message = Crypto.EncryptMessage("ssid=monitor", BluetoothKey);
             Assert.Equal("ssid=monitor", Crypto.GetString(Crypto.DecryptMessage(message, BluetoothKey)));
@@ -38,7 +38,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J16_StatusColoursContrastAndNegation()
+        public void StatusColoursContrastAndNegation()
         {
             CoreHost.Start();
             var colour = new ValidationResultStatusToColorValueConverter();
@@ -56,7 +56,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J16_ApnAndWifiStatusTexts()
+        public void ApnAndWifiStatusTexts()
         {
             CoreHost.Start();
             var device = new VMTDeviceViewModel(null);
@@ -76,7 +76,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J16_QueryStringParsing()
+        public void QueryStringParsing()
         {
             var data = "https://login.example/sso/callback?token=a%2Bb&expiry=2030-01-02T03:04:05&bad&scheme=X".ParseQueryString();
             Assert.Equal("a+b", data["token"]);
@@ -87,14 +87,14 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J5_StatusBarDarkeningUsesTheSrgbCurveForDarkChannels()
+        public void StatusBarDarkeningUsesTheSrgbCurveForDarkChannels()
         {
             Assert.Equal(2.74, SetupCompanion.Droid.Views.ColorUtils.RgbToLab(10, 10, 10).L, 2);
             Assert.Equal(10f, SetupCompanion.Droid.Views.ColorUtils.Lab2Rgb(2.74f, 0, 0).R);
         }
 
         [Fact]
-        public void J7_OtherResourcesEmptyOnceAllAreUnbound()
+        public void OtherResourcesEmptyOnceAllAreUnbound()
         {
             CoreHost.Start();
             var others = Mvx.IocConstruct<OtherInfoCollectionViewModel>();
@@ -107,7 +107,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J11_StaticAddressesAreCheckedDigitByDigit()
+        public void StaticAddressesAreCheckedDigitByDigit()
         {
             var device = new VMTDeviceViewModel(null) { StaticIp = "192.168.1.100" };
             Assert.Null(device.StaticIpError);
@@ -116,7 +116,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J3_DeveloperScreenSavesTheChosenApi()
+        public void DeveloperScreenSavesTheChosenApi()
         {
             var developer = CoreHost.Start().Load<DeveloperViewModel>();
             Assert.Equal(new[] { "Prod", "Dev", "Local" }, developer.HostNames);
@@ -128,7 +128,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J3_WelcomeOffersTheDeveloperScreenOnlyOffProd()
+        public void WelcomeOffersTheDeveloperScreenOnlyOffProd()
         {
             var host = CoreHost.Start();
             var welcome = host.Load<WelcomeViewModel>();
@@ -143,7 +143,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J14_RingBufferDropsTheOldest()
+        public void RingBufferDropsTheOldest()
         {
             var buffer = new RingBuffer<int>(3);
             foreach (var i in Enumerable.Range(1, 5))

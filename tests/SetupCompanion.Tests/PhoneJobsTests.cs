@@ -59,7 +59,7 @@ namespace SetupCompanion.Tests
             new[] { LogIn, "type serialEditText " + serial, "tap goButton", "menu continueItem" }.Concat(more).ToArray();
 
         [Fact]
-        public void J1_LauncherOpensWelcomeWithoutTokenAndScanWithOne()
+        public void LauncherOpensWelcomeWithoutTokenAndScanWithOne()
         {
             var welcome = Phone("{}")[0];
             Assert.StartsWith("== WelcomeActivity: Setup Companion ==", welcome);
@@ -69,7 +69,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J2_LoginSavesTheTokenAndTheUserThenOpensScan()
+        public void LoginSavesTheTokenAndTheUserThenOpensScan()
         {
             Assert.StartsWith("== ScanView", Phone(Local, LogIn)[1]);
             var settings = File.ReadAllText(_settingsFile);
@@ -79,7 +79,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J2_SignInAndTlsErrorsAreShownOnWelcome()
+        public void SignInAndTlsErrorsAreShownOnWelcome()
         {
             _environment["SETUPCOMPANION_SSO_USER"] = "nobody";
             var refused = Phone(Local, LogIn);
@@ -113,7 +113,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J3_DeveloperScreenSavesTheChosenApi()
+        public void DeveloperScreenSavesTheChosenApi()
         {
             var screens = Phone("{\"api\":\"Dev\"}", "tap api_label", "item developer_list 2");
             Assert.Contains("2: Local", screens[1]);
@@ -122,7 +122,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J4_SerialTypedScannedOrTappedOpensTheValidationResults()
+        public void SerialTypedScannedOrTappedOpensTheValidationResults()
         {
             var screens = Phone(Local, LogIn, "type serialEditText 1001", "tap goButton", "back",
                 "tap scan_fragment_container", "scan oblavel-serial://v1/1001", "back", "nfc oblavel-serial://v1/4450001");
@@ -132,7 +132,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J4_ScanErrorsStayOnScanAndAnUnknownTokenReturnsToWelcome()
+        public void ScanErrorsStayOnScanAndAnUnknownTokenReturnsToWelcome()
         {
             var screens = Phone(Local, LogIn, "tap goButton", "type serialEditText 999", "tap goButton", "dialog ok",
                 "tap scan_fragment_container", "scan hello world");
@@ -151,7 +151,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J5_J6_ValidationDetailStartsItsActionsAndContinueOpensHome()
+        public void ValidationDetailStartsItsActionsAndContinueOpensHome()
         {
             var screens = Phone(Local, LogIn, "type serialEditText 1001", "tap goButton", "pull swipe_refresh_layout",
                 "item validation_result_listview 2", "item detail_actions 0", "item detail_actions 1", "menu android:home",
@@ -168,7 +168,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J7_HomeShowsTheMonitorItsNeighboursAndItsMarker()
+        public void HomeShowsTheMonitorItsNeighboursAndItsMarker()
         {
             var home = Phone(Local, ToHome("1001", "menu refresh"))[5];
             Assert.Contains("value_name: NMT 1001", home);
@@ -180,7 +180,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J8_LocationDialogSavesThePannedOrGpsPositionAndDiscards()
+        public void LocationDialogSavesThePannedOrGpsPositionAndDiscards()
         {
             var screens = Phone(Local, ToHome("1001", "tap locationEditButton", "pan 55.5 12.5", "tap saveButton",
                 "tap locationEditButton", "gps 55.25 12.25", "tap gpsButton", "tap saveButton",
@@ -191,7 +191,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J9_DescriptionDialogSavesAndDiscards()
+        public void DescriptionDialogSavesAndDiscards()
         {
             var text = "On mast " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var screens = Phone(Local, ToHome("1001", "tap descriptionEditButton", "type descriptionEditText " + text, "dialog save",
@@ -200,7 +200,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J10_PictureTakenOrPickedIsUploadedAndDownloadedAgain()
+        public void PictureTakenOrPickedIsUploadedAndDownloadedAgain()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             File.WriteAllBytes(file, Convert.FromBase64String(
@@ -214,7 +214,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J11_VmtControlConnectsShowsAndSavesTheDeviceState()
+        public void VmtControlConnectsShowsAndSavesTheDeviceState()
         {
             var screens = Phone(Local, ToHome("4450001", "menu vmt", "type wifi_ssid SiteNet", "type wifi_password supersecret",
                 "tap wifi_enable_switch", "tap save_button", "wait 11", "back"));
@@ -225,7 +225,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J11_ItsBoxIsFoundAmongOthersAndALostLinkIsMadeAgain()
+        public void ItsBoxIsFoundAmongOthersAndALostLinkIsMadeAgain()
         {
             _environment["SETUPCOMPANION_VMT_SERIAL"] = "!4450998,4450999,4450001";
             var screens = Phone(Local, ToHome("4450001", "menu vmt", "linkloss", "type wifi_ssid SiteNet",
@@ -235,7 +235,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J11_WrongSerialIsNotConnectedAndFieldErrorsAreShown()
+        public void WrongSerialIsNotConnectedAndFieldErrorsAreShown()
         {
             _environment["SETUPCOMPANION_VMT_SERIAL"] = "4450999";
             Assert.DoesNotContain("battery_percentage_value", Phone(Local, ToHome("4450001", "menu vmt"))[5]);
@@ -249,7 +249,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J12_SettingsShowTheUserAndLogOutBackToWelcome()
+        public void SettingsShowTheUserAndLogOutBackToWelcome()
         {
             var screens = Phone("{\"token\":\"t0k\",\"displayname\":\"Tess Tech\",\"email\":\"tess@example.com\"}",
                 "menu menu_settings", "item android:list 1", "back", "item android:list 5", "back");
@@ -262,7 +262,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J13_AppInfoPagesStartTheStoreLegalAndPrivacyPages()
+        public void AppInfoPagesStartTheStoreLegalAndPrivacyPages()
         {
             var screens = Phone("{\"token\":\"t0k\"}", "menu menu_settings", "item android:list 1", "tap appStore",
                 "tap appinfo_legal", "tap legal_mvx", "tap appinfo_privacy", "tap vw_privacy_link");
@@ -274,7 +274,7 @@ namespace SetupCompanion.Tests
         }
 
         [Fact]
-        public void J14_LogListsTheMessagesAndSendsThemByEmail()
+        public void LogListsTheMessagesAndSendsThemByEmail()
         {
             var screens = Phone("{\"token\":\"t0k\"}", "nfc oblavel-serial://v1/1001", "dialog ok", "tap log_button", "tap send_log_button");
             Assert.Contains("0: log_text: Extracting Serial from BaseUrl: oblavel-serial://v1/1001", screens[3]);

@@ -8,7 +8,7 @@ namespace PRIROLOR.TELLERA.NoiseSentinel.OpenApi.CoreContracts.V1
     public class TimeZoneV1
     {
         /// <summary>
-        /// Gets or sets the time zone identifier, as on-line available, for e.c.g. Europe/Warsaw.
+        /// Gets or sets the time zone identifier, as on-line available, for e.g. Europe/Warsaw.
         /// </summary>
         [XmlAttribute]
         public string Id { get; set; }
