@@ -24,14 +24,14 @@ namespace SetupCompanion.Core.ViewModels
     public LocationViewModel(INmtSetupClientService service, IMvxMessenger messenger, ISettings settings, IConnectivity connectivity, IAppVersion appVersion) 
       : base(service, messenger, settings, connectivity, appVersion)
     {
-      _locationUpdateToken = Messenger.SubscribeOnMainThread<LocationUpdateMessage>(l =>
+      _locationUpdateToken = Messenger.SubscribeOnMainThread<LocationUpdateMessage>(message =>
       {
-        if (l?.NewPosition == null) return;
+        if (message?.NewPosition == null) return;
 
-        OrigNmtLocation = l.NewPosition;
-        NmtLocation = l.NewPosition;
+        OrigNmtLocation = message.NewPosition;
+        NmtLocation = message.NewPosition;
         if (Resource?.Location == null) return;
-        Resource.Location.Position = l.NewPosition;
+        Resource.Location.Position = message.NewPosition;
       });
 
       _settingsChangedToken = Messenger.Subscribe<SettingsChangedMessage>(s =>
@@ -121,12 +121,12 @@ namespace SetupCompanion.Core.ViewModels
     public ICommand SaveLocationCommand => _saveLocationCommand ?? (_saveLocationCommand = new MvxCommand(async () =>
     {
       HockeyApp.MetricsManager.TrackEvent("SaveLocation");
-      var settingsV1 = new LocationDetailsV1()
+      var locationDetails = new LocationDetailsV1()
       {
         Position = NmtLocation,
         UpdatePosition = true
       };
-      var result = Service.UpdateLocationAsync(Resource.Location.Id, settingsV1);
+      var result = Service.UpdateLocationAsync(Resource.Location.Id, locationDetails);
 
       var success =
         await TryDoApiStuffAsync(result, AppStrings.ErrorSavingLocation, AppStrings.SavingLocation);

@@ -26,7 +26,7 @@ namespace SetupCompanion.Core.ViewModels
       foreach (var otherResource in Resource.OtherResources)
       {
         var resourceId = otherResource.Binding.ResourceId;
-        var otherResourceViewModel = OtherInfoViewModels.FirstOrDefault(or => or.ResourceId == resourceId);
+        var otherResourceViewModel = OtherInfoViewModels.FirstOrDefault(info => info.ResourceId == resourceId);
         if (otherResourceViewModel != null)
         {
           otherResourceViewModel.Name = otherResource.Name;
@@ -53,11 +53,11 @@ namespace SetupCompanion.Core.ViewModels
         }      
       }
 
-      foreach (var resource in OtherInfoViewModels.ToArray())
+      foreach (var otherInfoViewModel in OtherInfoViewModels.ToArray())
       {
-        if (Resource.OtherResources.All(r => r.Binding.ResourceId != resource.ResourceId))
+        if (Resource.OtherResources.All(r => r.Binding.ResourceId != otherInfoViewModel.ResourceId))
         {
-          OtherInfoViewModels.Remove(resource);
+          OtherInfoViewModels.Remove(otherInfoViewModel);
         }
       }
 

@@ -29,7 +29,7 @@ namespace SetupCompanion.Core.ViewModels
         public override void OnResourceSet()
         {
             IsDirty = false;
-            this.IsLoading = false;
+            IsLoading = false;
             if (Resource.Location == null)
             {
                 return;
@@ -111,10 +111,7 @@ namespace SetupCompanion.Core.ViewModels
             }
 
             Mvx.Resolve<IMvxPictureChooserTask>()
-                .TakePicture(400, 95, OnPicture, () =>
-                {
-                    return;
-                });
+                .TakePicture(400, 95, OnPicture, () => { });
         }
 
         private IMvxPictureChooserTask _currentChooserTask;
@@ -125,11 +122,7 @@ namespace SetupCompanion.Core.ViewModels
             MetricsManager.TrackEvent("PictureFromGallery");
 
             _currentChooserTask = Mvx.Resolve<IMvxPictureChooserTask>();
-            _currentChooserTask.ChoosePictureFromLibrary(400, 95, OnPicture,
-                () =>
-                {
-                    return;
-                });
+            _currentChooserTask.ChoosePictureFromLibrary(400, 95, OnPicture, () => { });
         }
 
         public void ContinueFilePicker(object args)
@@ -148,8 +141,7 @@ namespace SetupCompanion.Core.ViewModels
             LoadingMessage = "";
             IsLoading = true;
 
-            var result = await Service.DownloadPictureFromUrlAsync(ImageUrl).ConfigureAwait(false);
-            Bytes = result;
+            Bytes = await Service.DownloadPictureFromUrlAsync(ImageUrl).ConfigureAwait(false);
         }
 
         public ICommand DownloadPictureCommand =>

@@ -164,8 +164,6 @@ namespace SetupCompanion.Core.ViewModels
             {
                 if (ex is ApiException apiException)
                 {
-                    var displayName = Settings.GetValue<string>("displayname");
-
                     var doReturnToWelcome = false;
 
                     string message;

@@ -23,15 +23,15 @@ namespace SetupCompanion.Core.ViewModels
 
         public IVMTService VMTService { get; }
 
-        public VMTControlViewModel(IVMTService service, IAppVersion appVersion, ISettings settings, INmtSetupClientService apiService) : base(appVersion, settings, apiService)
+        public VMTControlViewModel(IVMTService vmtService, IAppVersion appVersion, ISettings settings, INmtSetupClientService apiService) : base(appVersion, settings, apiService)
         {
-            VMTService = service;
+            VMTService = vmtService;
             _saveCommand = new MvxCommand(DoSaveCommand, () => IsConnected);
         }
 
-        private void OnServicePropertyChanged(System.Reactive.EventPattern<PropertyChangedEventArgs> obj)
+        private void OnServicePropertyChanged(System.Reactive.EventPattern<PropertyChangedEventArgs> eventPattern)
         {
-            var args = obj.EventArgs;
+            var args = eventPattern.EventArgs;
             RaisePropertyChanged(args.PropertyName);
             if (args.PropertyName == nameof(IVMTService.IsConnected))
             {

@@ -34,7 +34,7 @@ namespace SetupCompanion.Core.ViewModels
                     ? actions.ToList()
                     : actions.Where(a => a.Kind != ValidationActionKindV1.Email).ToList();
             }
-            else if (Mvx.TryResolve<IMvxComposeEmailTask>(out var emailTaskold))
+            else if (Mvx.TryResolve<IMvxComposeEmailTask>(out _))
             {
                 Actions = actions.ToList();
             }

@@ -36,7 +36,7 @@ namespace SetupCompanion.Core.ViewModels
             var bundle =
                 new MvxBundle(new Dictionary<string, string>
                 {
-                    {"__CLEAR_STACK__", androidOnly ? "droid" : ""},
+                    {PresentationBundleFlagKeys.ClearStack, androidOnly ? "droid" : ""},
                 });
             ShowViewModel<TViewModel>(null, bundle);
         }
@@ -46,7 +46,7 @@ namespace SetupCompanion.Core.ViewModels
             var bundle =
                 new MvxBundle(new Dictionary<string, string>
                 {
-                    {"__CLEAR_STACK__", androidOnly ? "droid" : ""},
+                    {PresentationBundleFlagKeys.ClearStack, androidOnly ? "droid" : ""},
                 });
             ShowViewModel<TViewModel>(navigationObject, bundle);
         }

@@ -112,24 +112,24 @@ namespace SetupCompanion.Core.ViewModels
                 var firmware = _deviceInfo.FirmwareVersion;
                 var deviceId = _deviceInfo.DeviceId;
 
-                var value = $"Monitor Setup on {manufacturer} {model} {hardwareVersion} ({firmware})";
+                var clientInfo = $"Monitor Setup on {manufacturer} {model} {hardwareVersion} ({firmware})";
                 
-                var encoded = System.Net.WebUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(value)));
+                var encoded = System.Net.WebUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(clientInfo)));
                 var url = hostDefinition.LoginUrl;
 
-                var firstExtra = url.IndexOf('?') > 0 ? "&" : "?";
+                var separator = url.IndexOf('?') > 0 ? "&" : "?";
 
-                url += $"{firstExtra}clientInfo={encoded}";
+                url += $"{separator}clientInfo={encoded}";
                 url += $"&clientid={deviceId}";
-                url += $"&appKey={"YOUR_APP_KEY"}";
+                url += "&appKey=YOUR_APP_KEY";
 
 
                 loginTask.LogIn(new LoginOptions(url, hostDefinition.LogoutUrl, hostDefinition.CallbackUrl) { Title="Login" }, OnLoggedIn, OnCancelled);
             }
-            catch (System.Threading.Tasks.TaskCanceledException _)
+            catch (System.Threading.Tasks.TaskCanceledException)
             {
             }
-            catch (OperationCanceledException _)
+            catch (OperationCanceledException)
             {
             }
             catch (Exception exc)
@@ -186,8 +186,8 @@ namespace SetupCompanion.Core.ViewModels
                     if (!string.IsNullOrEmpty(date))
                     {
                         DateTime.TryParseExact(date, "s", CultureInfo.InvariantCulture,
-                            DateTimeStyles.AdjustToUniversal, out var t);
-                        var expires = DateTime.SpecifyKind(t, DateTimeKind.Utc);
+                            DateTimeStyles.AdjustToUniversal, out var parsedExpiry);
+                        var expires = DateTime.SpecifyKind(parsedExpiry, DateTimeKind.Utc);
                         Settings.AddOrUpdateValue("expiry", expires);
                     }
                 }
