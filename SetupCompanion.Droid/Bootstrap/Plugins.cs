@@ -29,7 +29,7 @@ namespace SetupCompanion.Droid.Bootstrap
     }
 
     /// <summary>
-    /// Loads the BK.SSO login plugin, the only loader here from outside MvvmCross and Cheesebaron.
+    /// Loads the PRIROLOR.SSO login plugin, the only loader here from outside MvvmCross and Cheesebaron.
     /// </summary>
     public class LoginBootstrap : MvxPluginBootstrapAction<PRIROLOR.SSO.MvxPlugin.PluginLoader>
     {

@@ -61,11 +61,11 @@ namespace SetupCompanion.Droid.Controls
             
             if (visibility == ViewStates.Visible)
             {
-                _drawable?.Start();
+                _drawable.Start();
                 return;
             }
 
-            _drawable?.Stop();
+            _drawable.Stop();
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace SetupCompanion.Droid.Controls
             // DecodeBooleanElementLayout finds the caption, sub-caption and switch views in the
             // cell. Any view it cannot find comes back null and is skipped.
             DroidResources.DecodeBooleanElementLayout(Context, cell, out var textView, out var subTextView,
-                out var switchIcon);
+                out _);
             if (textView != null)
             {
                 textView.Text = Caption;
@@ -68,9 +68,9 @@ namespace SetupCompanion.Droid.Controls
                 return;
             }
 
-            DroidResources.DecodeBooleanElementLayout(Context, cell, out var textView, out var subTextView,
-                out var switchIcon);
-            var switchCompat = switchIcon.JavaCast<SwitchCompat>();
+            DroidResources.DecodeBooleanElementLayout(Context, cell, out _, out _,
+                out var switchView);
+            var switchCompat = switchView.JavaCast<SwitchCompat>();
             if (switchCompat != null)
             {
                 // The listener is removed while Checked is set. Otherwise copying Value into the
@@ -117,9 +117,9 @@ namespace SetupCompanion.Droid.Controls
                 return;
             }
 
-            DroidResources.DecodeBooleanElementLayout(Context, CurrentAttachedCell, out var textView, out var subTextView,
-                out var switchIcon);
-            switchIcon.JavaCast<SwitchCompat>()?.Toggle();
+            DroidResources.DecodeBooleanElementLayout(Context, CurrentAttachedCell, out _, out _,
+                out var switchView);
+            switchView.JavaCast<SwitchCompat>()?.Toggle();
         }
     }
 }

@@ -59,7 +59,7 @@ namespace SetupCompanion.Droid.Views
         private View _locationCard;
         private ViewGroup _locationEditButton;
         private Color _sampledColor = Color.Transparent;
-        private BitmapAwareImageView _image2;
+        private BitmapAwareImageView _appBarImage;
         private IConnectivity _connectivity;
         private CoordinatorLayout _root;
         private Snackbar _currentSnackbar;
@@ -159,31 +159,31 @@ namespace SetupCompanion.Droid.Views
                 return;
             }
 
-            var palListener = new MyPaletteAsyncListener
+            var paletteListener = new MyPaletteAsyncListener
             {
-                Generated = p =>
+                Generated = palette =>
                 {
-                    if (p == null)
+                    if (palette == null)
                     {
                         return;
                     }
 
                     //keep trying till we get a color
-                    if (p.DarkVibrantSwatch != null)
+                    if (palette.DarkVibrantSwatch != null)
                     {
-                        _sampledColor = new Color(p.DarkVibrantSwatch.TitleTextColor) {A = 255};
+                        _sampledColor = new Color(palette.DarkVibrantSwatch.TitleTextColor) {A = 255};
                     }
-                    else if (p.LightVibrantSwatch != null)
+                    else if (palette.LightVibrantSwatch != null)
                     {
-                        _sampledColor = new Color(p.LightVibrantSwatch.TitleTextColor) {A = 255};
+                        _sampledColor = new Color(palette.LightVibrantSwatch.TitleTextColor) {A = 255};
                     }
-                    else if (p.MutedSwatch != null)
+                    else if (palette.MutedSwatch != null)
                     {
-                        _sampledColor = new Color(p.MutedSwatch.TitleTextColor) {A = 255};
+                        _sampledColor = new Color(palette.MutedSwatch.TitleTextColor) {A = 255};
                     }
-                    else if (p.VibrantSwatch != null)
+                    else if (palette.VibrantSwatch != null)
                     {
-                        _sampledColor = new Color(p.VibrantSwatch.TitleTextColor) {A = 255};
+                        _sampledColor = new Color(palette.VibrantSwatch.TitleTextColor) {A = 255};
                     }
                     else
                     {
@@ -194,7 +194,7 @@ namespace SetupCompanion.Droid.Views
                 }
             };
 
-            Palette.From(bitmap).Generate(palListener);
+            Palette.From(bitmap).Generate(paletteListener);
         }
 
         private void UpdateAndMoveMarker()
@@ -231,7 +231,7 @@ namespace SetupCompanion.Droid.Views
             _collapsingToolbarLayout.SetTitle(ViewModel.Info.LocationName);
             _collapsingToolbarLayout.SetExpandedTitleTextAppearance(Resource.Style.expandedappbar);
 
-            _image2 = FindViewById<BitmapAwareImageView>(Resource.Id.appbarImage);
+            _appBarImage = FindViewById<BitmapAwareImageView>(Resource.Id.appbarImage);
             GetMapIfNeeded();
 
             _descriptionCard = FindViewById(Resource.Id.descriptionCard);
@@ -361,7 +361,7 @@ namespace SetupCompanion.Droid.Views
 
         private void InitActivityTransitions()
         {
-            if ((int)Build.VERSION.SdkInt < 21) return;
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop) return;
             var transition = new Slide();
             transition.ExcludeTarget(Android.Resource.Id.StatusBarBackground, true);
             Window.EnterTransition = transition;
@@ -432,9 +432,9 @@ namespace SetupCompanion.Droid.Views
             {
                 _locationEditButton.Click += OnLocationEditClick;
             }
-            if (_image2 != null)
+            if (_appBarImage != null)
             {
-                _image2.BitmapSet += OnBitmapSet;
+                _appBarImage.BitmapSet += OnBitmapSet;
             }
 
             _connectionChangedSubscription = _connectivity.WeakSubscribe(() => _connectivity.IsConnected,
@@ -497,9 +497,9 @@ namespace SetupCompanion.Droid.Views
             {
                 _locationEditButton.Click -= OnLocationEditClick;
             }
-            if (_image2 != null)
+            if (_appBarImage != null)
             {
-                _image2.BitmapSet -= OnBitmapSet;
+                _appBarImage.BitmapSet -= OnBitmapSet;
             }
 
             _connectionChangedSubscription?.Dispose();

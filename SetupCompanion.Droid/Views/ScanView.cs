@@ -40,7 +40,6 @@ using FormatException = System.FormatException;
 
 namespace SetupCompanion.Droid.Views
 {
-	using IDisposable = System.IDisposable;
 
 	[Activity(Label = "Monitor Setup", ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = LaunchMode.SingleTop)]
 	[IntentFilter(new[] { "android.nfc.action.NDEF_DISCOVERED" }, DataScheme = "oblavel-serial", DataHost = "v1", Categories = new[] { Intent.CategoryDefault })]
@@ -126,11 +125,11 @@ namespace SetupCompanion.Droid.Views
 						Intent.GetParcelableArrayExtra(NfcAdapter.ExtraNdefMessages)[0].JavaCast<NdefMessage>();
 					var record = ndefMessage.GetRecords()[0];
 					var serialBytes = record.GetPayload();
-					var tag = Encoding.UTF8.GetString(serialBytes);
+					var payload = Encoding.UTF8.GetString(serialBytes);
 
 					if (ViewModel != null)
 					{
-						var serial = Regex.Replace(tag, "[^A-Za-z 0-9 \\.,\\?&-=:\\/]*", "");
+						var serial = Regex.Replace(payload, "[^A-Za-z 0-9 \\.,\\?&-=:\\/]*", "");
 						if (string.IsNullOrEmpty(serial))
 						{
 							serial = record.ToUri().ToString();
@@ -182,7 +181,7 @@ namespace SetupCompanion.Droid.Views
             return base.OnOptionsItemSelected(item);
         }
 
-		void ScanResultCallback(global::ZXing.Result result)
+		void ScanResultCallback(ZXing.Result result)
 		{
 			Log.Debug("ScanView", "ScanResultCallback");
 			if (result == null)
@@ -205,19 +204,19 @@ namespace SetupCompanion.Droid.Views
 					}
 					catch (UriFormatException e)
 					{
-						error = $"Content of the QR code is not supported by this application";
+						error = "Content of the QR code is not supported by this application";
 					}
 					catch (FormatException e)
 					{
-						error = $"The QR code version is not supported";
+						error = "The QR code version is not supported";
 					}
 					catch (ArgumentOutOfRangeException e)
 					{
-						error = $"Content of the QR code is not supported by this application";
+						error = "Content of the QR code is not supported by this application";
 					}
 					catch (ArgumentNullException e)
 					{
-						error = $"Content of the QR code is not supported by this application";
+						error = "Content of the QR code is not supported by this application";
 					}
 
 					if (!string.IsNullOrEmpty(error))
@@ -232,7 +231,7 @@ namespace SetupCompanion.Droid.Views
 									_scannerFragment = GetNewScannerFragment();
 									SupportFragmentManager.BeginTransaction()
 											.Replace(Resource.Id.scan_fragment_container, _scannerFragment)
-											.SetTransition((int) global::Android.App.FragmentTransit.FragmentFade)
+											.SetTransition((int) FragmentTransit.FragmentFade)
 											.Commit();
 								}).Create().Show();
 						}
@@ -269,7 +268,7 @@ namespace SetupCompanion.Droid.Views
 					SupportFragmentManager.BeginTransaction()
                                           .Replace(Resource.Id.scan_fragment_container, 
                                                    PackageManager.HasSystemFeature(PackageManager.FeatureNfc) ? _tapFragment : _scannerFragment)
-                                          .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+                                          .SetTransition((int)FragmentTransit.FragmentFade)
                                           .Commit();
 				}
 			});
@@ -282,7 +281,7 @@ namespace SetupCompanion.Droid.Views
 			CrashManager.Register(this, "YOUR_HOCKEYAPP_APP_ID", new MyCrashManagerListener());
 			_isActive = true;
 			Tracking.StartUsage(this);
-			if (ViewModel?.Settings != null && !ViewModel.Settings.Contains("token") && _isActive)
+			if (ViewModel?.Settings != null && !ViewModel.Settings.Contains("token"))
 			{
 				if (Window.IsActive)
 				{
@@ -308,7 +307,7 @@ namespace SetupCompanion.Droid.Views
 
 					SupportFragmentManager.BeginTransaction()
 										  .Replace(Resource.Id.scan_fragment_container, _tapFragment)
-										  .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+										  .SetTransition((int)FragmentTransit.FragmentFade)
 										  .Commit();
 				}
 				else
@@ -318,7 +317,7 @@ namespace SetupCompanion.Droid.Views
 						_scannerFragment = GetNewScannerFragment();
 						SupportFragmentManager.BeginTransaction()
 											  .Replace(Resource.Id.scan_fragment_container, _scannerFragment)
-											  .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+											  .SetTransition((int)FragmentTransit.FragmentFade)
 											  .Commit();
 					}
 					else
@@ -327,7 +326,7 @@ namespace SetupCompanion.Droid.Views
 
 						SupportFragmentManager.BeginTransaction()
 											  .Replace(Resource.Id.scan_fragment_container, _tapFragment)
-											  .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+											  .SetTransition((int)FragmentTransit.FragmentFade)
 											  .Commit();
 					}
 				}
@@ -344,7 +343,7 @@ namespace SetupCompanion.Droid.Views
 					_scannerFragment = GetNewScannerFragment();
 					SupportFragmentManager.BeginTransaction()
 										  .Replace(Resource.Id.scan_fragment_container, _scannerFragment)
-										  .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+										  .SetTransition((int)FragmentTransit.FragmentFade)
 										  .Commit();
 				}
 				else
@@ -353,7 +352,7 @@ namespace SetupCompanion.Droid.Views
 
 					SupportFragmentManager.BeginTransaction()
 										  .Replace(Resource.Id.scan_fragment_container, _tapFragment)
-										  .SetTransition((int)global::Android.App.FragmentTransit.FragmentFade)
+										  .SetTransition((int)FragmentTransit.FragmentFade)
 										  .Commit();
 				}
 
@@ -377,9 +376,9 @@ namespace SetupCompanion.Droid.Views
 														.Show());
 				}
 
-				var askPhotoPermission =
+				var results =
 					await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(new[] { permissionType });
-				status = askPhotoPermission[permissionType];
+				status = results[permissionType];
 			}
 			return status == Plugin.Permissions.Abstractions.PermissionStatus.Granted;
 		}
@@ -417,21 +416,21 @@ namespace SetupCompanion.Droid.Views
 		bool IsGooglePlayServicesAvailable(bool failWithErrorDialog = true)
 		{
 			Log.Debug("ScanView", "IsGooglePlayServicesAvailable");
-			var checkGooglePlayServices = GoogleApiAvailability.Instance;
-			var googlePlayServicesAvailable = checkGooglePlayServices.IsGooglePlayServicesAvailable(this);
-			if (googlePlayServicesAvailable == ConnectionResult.Success)
+			var googleApiAvailability = GoogleApiAvailability.Instance;
+			var resultCode = googleApiAvailability.IsGooglePlayServicesAvailable(this);
+			if (resultCode == ConnectionResult.Success)
 				return true;
 
-			if (failWithErrorDialog && googlePlayServicesAvailable != ConnectionResult.Success)
+			if (failWithErrorDialog)
 			{
 
-					if (checkGooglePlayServices.IsUserResolvableError(googlePlayServicesAvailable))
+					if (googleApiAvailability.IsUserResolvableError(resultCode))
 					{
-						var errorString = checkGooglePlayServices.GetErrorString(googlePlayServicesAvailable);
-						Mvx.Trace(MvxTraceLevel.Error, "There is a problem with Google Play Services on this device: {0} - {1}", googlePlayServicesAvailable, errorString);
+						var errorString = googleApiAvailability.GetErrorString(resultCode);
+						Mvx.Trace(MvxTraceLevel.Error, "There is a problem with Google Play Services on this device: {0} - {1}", resultCode, errorString);
 						RunOnUiThread(() =>
 						{
-							checkGooglePlayServices.GetErrorDialog(this, googlePlayServicesAvailable, 1000).Show();
+							googleApiAvailability.GetErrorDialog(this, resultCode, 1000).Show();
 						});
 					}
 					else
@@ -441,7 +440,7 @@ namespace SetupCompanion.Droid.Views
 				
 			}
 
-			return googlePlayServicesAvailable == ConnectionResult.Success;
+			return resultCode == ConnectionResult.Success;
 		}
 
 		AlertDialog.Builder GetBaseErrorBuilder(string title, string message, int iconRes = Android.Resource.Drawable.IcDialogAlert)

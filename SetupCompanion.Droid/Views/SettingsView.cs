@@ -38,25 +38,25 @@ namespace SetupCompanion.Droid.Views
             SupportActionBar.SetHomeButtonEnabled(true);
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             var bindingSet = this.CreateInlineBindingTarget<SettingsViewModel>();
-            var version = new StringElement(null, AppStrings.About, "dialog_singleline");
-            var about = $"{Environment.NewLine}{ViewModel.FullVersion}{Environment.NewLine}{AppStrings.Copyright} {ViewModel.CurrentYear}{Environment.NewLine}";
+            var aboutItem = new StringElement(null, AppStrings.About, "dialog_singleline");
+            var versionFooter = $"{Environment.NewLine}{ViewModel.FullVersion}{Environment.NewLine}{AppStrings.Copyright} {ViewModel.CurrentYear}{Environment.NewLine}";
             _userName = new StringElement(AppStrings.Name, null, "dialog_multiline_labelfieldbelow_custom");
             _userEmail = new StringElement(AppStrings.Email, null, "dialog_multiline_labelfieldbelow_custom");
             var logout = new StringElement(null, AppStrings.LogOut, "dialog_singleline");
-            var feedbback = new StringElement(null, AppStrings.SendFeedback, "dialog_singleline");
+            var feedback = new StringElement(null, AppStrings.SendFeedback, "dialog_singleline");
 
-            version.Bind(bindingSet, e => e.SelectedCommand, vm => vm.ShowAboutCommand);
+            aboutItem.Bind(bindingSet, e => e.SelectedCommand, vm => vm.ShowAboutCommand);
             _userName.Bind(bindingSet, v => v.Value, vm => vm.Name);
             _userEmail.Bind(bindingSet, v => v.Value, vm => vm.Email);
             logout.Bind(bindingSet, e => e.SelectedCommand, vm => vm.LogoutCommand);
-            feedbback.Bind(bindingSet, e => e.SelectedCommand, vm => vm.FeedbackCommand);
+            feedback.Bind(bindingSet, e => e.SelectedCommand, vm => vm.FeedbackCommand);
 
 
             Root = new RootElement()
             {
-                new Section(new CustomElement(AppStrings.MoreInfo, "header_layout")) { version },
+                new Section(new CustomElement(AppStrings.MoreInfo, "header_layout")) { aboutItem },
                 new Section(new CustomElement(AppStrings.Account, "header_layout")) { _userName, _userEmail, logout},
-                new Section(new CustomElement(AppStrings.Feedback, "header_layout"), new CustomElement(about, "footer_layout")) { feedbback }
+                new Section(new CustomElement(AppStrings.Feedback, "header_layout"), new CustomElement(versionFooter, "footer_layout")) { feedback }
             };
             _subscription = ViewModel.WeakSubscribe(OnPropertyChanged);
 

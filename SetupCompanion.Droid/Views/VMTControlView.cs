@@ -105,15 +105,15 @@ namespace SetupCompanion.Droid.Views
 
         public override bool OnPrepareOptionsMenu(IMenu menu)
         {
-            var menuitem = menu.FindItem(Resource.Id.homeItemConnected);
-            menuitem.SetEnabled(false);
+            var menuItem = menu.FindItem(Resource.Id.homeItemConnected);
+            menuItem.SetEnabled(false);
             if(ViewModel.IsConnected)
             {
-                menuitem.SetTitle(AppStrings.VMTConnected);
+                menuItem.SetTitle(AppStrings.VMTConnected);
             }
             else
             {
-                menuitem.SetTitle(AppStrings.VMTDisconnected);
+                menuItem.SetTitle(AppStrings.VMTDisconnected);
             }
             return base.OnPrepareOptionsMenu(menu);
         }
@@ -136,10 +136,7 @@ namespace SetupCompanion.Droid.Views
         protected override void OnStart()
         {
             base.OnStart();
-            if(_progressDialog == null)
-            {
-                EnsureDialog();
-            }
+            EnsureDialog();
             _scanningSubscription = ViewModel.WeakSubscribe<bool>(() => ViewModel.IsScanning, OnScanningChanged);
             _connectedSubscription = ViewModel.WeakSubscribe<bool>(() => ViewModel.IsConnected, OnConnectedChanged);
             _savingSubscription = ViewModel.WeakSubscribe<bool>(() => ViewModel.IsWriting, OnSavingChanged);

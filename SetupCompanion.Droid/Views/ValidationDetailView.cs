@@ -17,7 +17,7 @@ namespace SetupCompanion.Droid.Views
             base.OnCreate(bundle);
 			var color = (Android.Graphics.Color)new Core.Converters.ValidationResultStatusToColorValueConverter().Convert(ViewModel.Status, typeof(Android.Graphics.Color), null, null);
 
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				var w = Window;
 
@@ -46,26 +46,23 @@ namespace SetupCompanion.Droid.Views
                        System.Math.Max((int)(color.B * factor), 0));
         }
 
-        public override bool OnCreateOptionsMenu(Android.Views.IMenu menu)
+        public override bool OnCreateOptionsMenu(IMenu menu)
         {
 			MenuInflater.Inflate(Resource.Menu.ValidationDetailMenu, menu);
 			return base.OnCreateOptionsMenu(menu);
         }
 
-        public override bool OnPrepareOptionsMenu(Android.Views.IMenu menu)
+        public override bool OnPrepareOptionsMenu(IMenu menu)
         {
 
             var ignoreMenu = menu.FindItem(Resource.Id.action_ignore_validations);
-            var ignoreMenuIcon = Resource.Drawable.ic_notifications_off_white_24dp;
-            ignoreMenu.SetIcon(ignoreMenuIcon);
+            ignoreMenu.SetIcon(Resource.Drawable.ic_notifications_off_white_24dp);
 
             var unIgnoreMenu = menu.FindItem(Resource.Id.action_unignore_validations);
-            var unIgnoreMenuIcon = Resource.Drawable.ic_notifications_active_white_24dp;
-            unIgnoreMenu.SetIcon(unIgnoreMenuIcon);
+            unIgnoreMenu.SetIcon(Resource.Drawable.ic_notifications_active_white_24dp);
 
             var openAppMenu = menu.FindItem(Resource.Id.action_open_app);
-            var openAppMenuIcon = Resource.Drawable.ic_play_circle_outline_white_24dp;
-            openAppMenu.SetIcon(openAppMenuIcon);
+            openAppMenu.SetIcon(Resource.Drawable.ic_play_circle_outline_white_24dp);
 
             if (ViewModel.Actions.FirstOrDefault(x => x.Kind == ValidationActionKindV1.Activate) == null)
             {
@@ -84,14 +81,12 @@ namespace SetupCompanion.Droid.Views
 
             if (ViewModel.Actions.FirstOrDefault(x => x.Kind == ValidationActionKindV1.Execute) == null)
             {
-                var shMenu = menu.FindItem(Resource.Id.action_run_script);
-                shMenu.SetVisible(false);
+                menu.FindItem(Resource.Id.action_run_script).SetVisible(false);
             }
 
             if (ViewModel.Actions.FirstOrDefault(x => x.Kind == ValidationActionKindV1.Download) == null)
             {
-                var downloadMenu = menu.FindItem(Resource.Id.action_download);
-                downloadMenu.SetVisible(false);
+                menu.FindItem(Resource.Id.action_download).SetVisible(false);
             }
 
             return base.OnPrepareOptionsMenu(menu);
@@ -99,7 +94,7 @@ namespace SetupCompanion.Droid.Views
 
 
 
-        public override bool OnOptionsItemSelected(Android.Views.IMenuItem item)
+        public override bool OnOptionsItemSelected(IMenuItem item)
         {
             ValidationActionViewModel action = null;
             switch (item.ItemId)

@@ -68,7 +68,7 @@ namespace SetupCompanion.Droid.Views
                 return;
             }
 
-            _dialog = new Android.App.AlertDialog.Builder(this)
+            _dialog = new AlertDialog.Builder(this)
                 .SetIcon(Android.Resource.Drawable.IcDialogAlert)
                 .SetMessage(ViewModel.Error)
                 .SetTitle(AppStrings.Error)

@@ -160,16 +160,16 @@ namespace SetupCompanion.Droid.Views.Fragments
             _discardButton.Click -= OnDiscard;
         }
 
-        public override void OnActivityCreated(Bundle p0)
+        public override void OnActivityCreated(Bundle savedInstanceState)
         {
-            base.OnActivityCreated(p0);
-            SupportMapFragment mapfrag = ChildFragmentManager.FindFragmentById(Resource.Id.map).JavaCast<SupportMapFragment>();
+            base.OnActivityCreated(savedInstanceState);
+            SupportMapFragment mapFragment = ChildFragmentManager.FindFragmentById(Resource.Id.map).JavaCast<SupportMapFragment>();
 
-          if(mapfrag == null)
+          if(mapFragment == null)
             {
-                mapfrag = SupportMapFragment.NewInstance();
+                mapFragment = SupportMapFragment.NewInstance();
                 ChildFragmentManager.BeginTransaction()
-                        .Replace(Resource.Id.map, mapfrag, "loco")
+                        .Replace(Resource.Id.map, mapFragment, "loco")
                         .Commit();
             }
 
@@ -203,16 +203,16 @@ namespace SetupCompanion.Droid.Views.Fragments
                 return;
             }
             
-            SupportMapFragment mapfrag = ChildFragmentManager.FindFragmentByTag("loco").JavaCast<SupportMapFragment>();
+            SupportMapFragment mapFragment = ChildFragmentManager.FindFragmentByTag("loco").JavaCast<SupportMapFragment>();
 
-            if(mapfrag == null)
+            if(mapFragment == null)
             {
                 return;
             }
 
             _gettingMap = true;
             
-            mapfrag.GetMapAsync(_mapReady);
+            mapFragment.GetMapAsync(_mapReady);
         }
     }
 }

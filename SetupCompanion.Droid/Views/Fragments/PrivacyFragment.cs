@@ -45,7 +45,7 @@ namespace SetupCompanion.Droid.Views.Fragments
             ISpanned span;
             // API 24 and later use the overload that takes flags. ModeLegacy gives the same
             // parsing as the one-argument call used on older levels.
-            if ((int) Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 span = Html.FromHtml(html, FromHtmlOptions.ModeLegacy);
             }
