@@ -40,7 +40,6 @@ using FormatException = System.FormatException;
 
 namespace SetupCompanion.Droid.Views
 {
-
 	[Activity(Label = "Monitor Setup", ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = LaunchMode.SingleTop)]
 	[IntentFilter(new[] { "android.nfc.action.NDEF_DISCOVERED" }, DataScheme = "oblavel-serial", DataHost = "v1", Categories = new[] { Intent.CategoryDefault })]
 	public class ScanView : MvxAppCompatActivity<ScanViewModel>
@@ -117,6 +116,12 @@ namespace SetupCompanion.Droid.Views
 		protected override void OnPostCreate(Bundle savedInstanceState)
 		{
 			base.OnPostCreate(savedInstanceState);
+			HandleNfcIntent();
+		}
+
+		/// <summary>Loads the serial of an NFC tag that started this activity or was handed to it again.</summary>
+		void HandleNfcIntent()
+		{
 			try
 			{
 				if (Intent.Action == NfcAdapter.ActionNdefDiscovered)
@@ -150,7 +155,7 @@ namespace SetupCompanion.Droid.Views
 		{
 			base.OnNewIntent(intent);
 			Intent = intent;
-			OnPostCreate(null);
+			HandleNfcIntent();
 		}
 
 		void ShutdownScan()
