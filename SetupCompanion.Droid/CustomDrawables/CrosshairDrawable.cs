@@ -98,19 +98,17 @@ namespace SetupCompanion.Droid.CustomDrawables
         /// </summary>
         public override void Draw(Canvas canvas)
         {
-            var left = Bounds.Left;
-            var top = Bounds.Top;
-            var width = Bounds.Width();
-            var height = Bounds.Height();
+            var centerX = (Bounds.Left + Bounds.Right) / 2f;
+            var centerY = (Bounds.Top + Bounds.Bottom) / 2f;
 
             if (DrawBackgroundStroke)
             {
-                canvas.DrawLine(left, top + height / 2f, left + width, top + height / 2f, _backgroundStrokePaint);
-                canvas.DrawLine(left + width / 2f, top, left + width / 2f, top + height, _backgroundStrokePaint);
+                canvas.DrawLine(Bounds.Left, centerY, Bounds.Right, centerY, _backgroundStrokePaint);
+                canvas.DrawLine(centerX, Bounds.Top, centerX, Bounds.Bottom, _backgroundStrokePaint);
             }
 
-            canvas.DrawLine(left, top + height / 2f, left + width, top + height / 2f, _strokePaint);
-            canvas.DrawLine(left + width / 2f, top, left + width / 2f, top + height, _strokePaint);
+            canvas.DrawLine(Bounds.Left, centerY, Bounds.Right, centerY, _strokePaint);
+            canvas.DrawLine(centerX, Bounds.Top, centerX, Bounds.Bottom, _strokePaint);
         }
 
         public override void SetAlpha(int alpha)

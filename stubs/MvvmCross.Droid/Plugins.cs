@@ -174,7 +174,7 @@ namespace MvvmCross.Plugins.Visibility.Droid
 
 namespace MvvmCross.Plugins.BLE.Droid
 {
-    /// <summary>Plugin.BLE's Android loader: registers the simulated adapter, with its one simulated VMT box
+    /// <summary>Plugin.BLE's Android loader: registers the simulated adapter, with its simulated VMT boxes
     /// (stubs/Plugins/BLE), as the IAdapter that VMTService is constructed with.</summary>
     public class Plugin : IMvxPlugin
     {

@@ -1,7 +1,8 @@
 /* Stand-in only (no real Android counterpart): plays Android's activity manager. It creates the
  * app's activity that each started intent names and runs its lifecycle, keeps the back stack
  * (cleared by ClearTask, and by ClearTop from an earlier instance of the started activity up),
- * hands an intent for a singleTop activity that is on top to that instance through OnNewIntent, tears an activity down when it finishes and hands its result to the activity that started it
+ * hands an intent for a singleTop activity that is on top to that instance through OnNewIntent,
+ * tears an activity down when it finishes and hands its result to the activity that started it
  * for one. Intents for other apps are only recorded by AndroidHost. */
 using System;
 using System.Collections.Generic;
